@@ -1,0 +1,8 @@
+using System;
+
+namespace ActiveDirectoryLibrary.Exceptions
+{
+    public class InvalidModelException : Exception
+    {
+    }
+}

@@ -1,0 +1,88 @@
+using SYMETRO.Entities;
+
+namespace SYMETRO.Processes
+{
+	/// <summary>
+	/// Database exception processor for Inserting entities which duplicate the name.
+	/// </summary>
+	[ThirdPartyPublication(ThirdPartyPublicationAttribute.enumType.ALL)]
+	public sealed class DatabaseExceptionDuplicateName : DatabaseException
+	{
+		/// <summary>
+		/// Id to identify this exception with the database.
+		/// </summary>
+		public static readonly int ExceptionID = -1518194645;
+
+		/// <summary>
+		/// Format string of the message.
+		/// </summary>
+		private const string MSG_DUPLICATE_NAME = "A {0} with the name '{1}' already exists.";
+
+		#region Fields which represent the error parameters
+
+		/// <summary>
+		/// Name of the entity
+		/// </summary>
+		private readonly string name;
+		/// <summary>
+		/// Name of the table.
+		/// </summary>
+		private readonly string tableName;
+		/// <summary>
+		/// Name of the entity tyoe.
+		/// </summary>
+		private readonly string entityName;
+
+		#endregion
+
+		/// <summary>
+		/// Message property from Database Exceptions.
+		/// </summary>
+		public override string Message
+		{
+			get
+			{
+				// Both values are filled by the constructor, so formatting never sees null.
+				return string.Format(MSG_DUPLICATE_NAME, entityName, name);
+			}
+		}
+		/// <summary>
+		/// Name error parameter from Database Exceptions.
+		/// </summary>
+		public string Name
+		{
+			get { return name; }
+		}
+		/// <summary>
+		/// TableName error parameter from Database Exceptions.
+		/// </summary>
+		public string TableName
+		{
+			get { return tableName; }
+		}
+		/// <summary>
+		/// EntityName error parameter from Database Exceptions.
+		/// </summary>
+		public string EntityName
+		{
+			get { return entityName; }
+		}
+
+		/// <summary>
+		/// Constructor for the Database Exception.
+		/// </summary>
+		/// <param name="errorParameters">Dictionary containing error parameter information</param>
+		public DatabaseExceptionDuplicateName(string[] errorParameters)
+		{
+			// Note: Do not allow any of these to be null - wherever possible, supply a replacement
+
+			name = errorParameters.Length > 0 ? errorParameters[0] : CLPCache.UnknownText;
+			// Parameter order is name, then table. The table is trimmed of trailing exception
+			// detail.
+			tableName = errorParameters.Length > 1 ? CLPUtilities.ErrorParameterCleanup(errorParameters[1]) : CLPCache.UnknownText;
+			// An unlisted table gives the unknown text rather than null.
+			entityName = CLPUtilities.EntityNameFromTableName(tableName);
+
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace SYMETRO.Processes
+{
+	/// <summary>
+	///   Defines a delegate for handling formatting errors in versions.
+	/// </summary>
+	public delegate void PoSRequirementFormatExceptionDelegate(
+		System.SystemException caught);
+}

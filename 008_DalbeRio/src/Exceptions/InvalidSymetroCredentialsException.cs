@@ -1,0 +1,12 @@
+using System;
+
+namespace DalbeRio.Exceptions
+{
+    public class InvalidSymetroCredentialsException : Exception
+    {
+        public InvalidSymetroCredentialsException() : base()
+        {
+
+        }
+    }
+}
