@@ -1,6 +1,7 @@
 using ActiveDirectoryLibrary.Models;
 using System.Collections.Generic;
 using System.DirectoryServices.ActiveDirectory;
+using Domain = ActiveDirectoryLibrary.Models.Domain;
 
 namespace ActiveDirectoryLibrary
 {

@@ -1,5 +1,7 @@
+using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Core.Common;
+using System.Data.Entity.Infrastructure;
 using System.Data.SQLite;
 using System.Data.SQLite.EF6;
 
@@ -19,6 +21,14 @@ namespace ApplicationDatabaseLibrary
             // Provider services are registered under the plain "System.Data.SQLite" invariant
             // name, which is the name the connections resolve to.
             SetProviderServices("System.Data.SQLite", (DbProviderServices) SQLiteProviderFactory.Instance.GetService(typeof( DbProviderServices)));
+            SetProviderFactoryResolver(new SQLiteFactoryResolver());
+        }
+
+        // The SQLite build that runs under Mono does not give its factory from the connection.
+        private class SQLiteFactoryResolver : IDbProviderFactoryResolver
+        {
+            public DbProviderFactory ResolveProviderFactory(DbConnection connection) =>
+                connection is SQLiteConnection ? SQLiteFactory.Instance : DbProviderFactories.GetFactory(connection);
         }
     }
 }

@@ -1,0 +1,19 @@
+#!/bin/bash
+# Builds every project and runs all tests, starting the servers the tests need when they are not
+# running: MariaDB (with the test user and database).
+set -e
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+
+if ! mysqladmin ping >/dev/null 2>&1; then
+    service mariadb start >/dev/null || (mysqld_safe >/dev/null 2>&1 &)
+    for i in $(seq 30); do mysqladmin ping >/dev/null 2>&1 && break; sleep 1; done
+fi
+mysql -uroot -e "CREATE DATABASE IF NOT EXISTS norvelor_test;
+  CREATE USER IF NOT EXISTS 'norvelor'@'localhost' IDENTIFIED BY 'norvelor';
+  CREATE USER IF NOT EXISTS 'norvelor'@'127.0.0.1' IDENTIFIED BY 'norvelor';
+  GRANT ALL ON norvelor_test.* TO 'norvelor'@'localhost';
+  GRANT ALL ON norvelor_test.* TO 'norvelor'@'127.0.0.1';"
+
+dotnet build Norvelor.slnx
+dotnet test tests/Tests.csproj --no-build
