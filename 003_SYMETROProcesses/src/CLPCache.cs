@@ -137,5 +137,42 @@ namespace SYMETRO.Processes
 			file.Write(INI_SECTION, INI_KEY_DEFAULT_STUDY_TOPIC_IMPORT_DIRECTORY, value);
 			SYMETRO.Entities.CLPCache.DefaultStudyTopicImportDirectory = value;
 		}
+
+		// Members the processes reach through this class; each hands on to SYMETRO.Entities.CLPCache.
+		public static string UnknownText { get { return SYMETRO.Entities.CLPCache.UnknownText; } }
+		public static string AnyText { get { return SYMETRO.Entities.CLPCache.AnyText; } }
+		public static CLPAcademicYears AcademicYears { get { return SYMETRO.Entities.CLPCache.AcademicYears; } }
+		public static CLPAcademicYear AcademicYearAny { get { return SYMETRO.Entities.CLPCache.AcademicYearAny; } }
+		public static CLPActive ActiveAny { get { return SYMETRO.Entities.CLPCache.ActiveAny; } }
+		public static CLPActive ActiveTrue { get { return SYMETRO.Entities.CLPCache.ActiveTrue; } }
+		public static CLPActive ActiveFalse { get { return SYMETRO.Entities.CLPCache.ActiveFalse; } }
+		public static CLPSubjectSummarys Subjects { get { return SYMETRO.Entities.CLPCache.Subjects; } }
+		public static CLPSubjectSummary SubjectAny { get { return SYMETRO.Entities.CLPCache.SubjectAny; } }
+		public static CLPNCYears NCYears { get { return SYMETRO.Entities.CLPCache.NCYears; } }
+		public static CLPNCYear NCYearAny { get { return SYMETRO.Entities.CLPCache.NCYearAny; } }
+		public static CLPPlanningCohortSummarys PlanningCohorts { get { return SYMETRO.Entities.CLPCache.PlanningCohorts; } }
+		public static CLPPlanningCohortSummary PlanningCohortAny { get { return SYMETRO.Entities.CLPCache.PlanningCohortAny; } }
+		public static CLPTeachingStrategys TeachingStrategys { get { return SYMETRO.Entities.CLPCache.TeachingStrategys; } }
+		public static CLPStrategyHeadings StrategyHeadings { get { return SYMETRO.Entities.CLPCache.StrategyHeadings; } }
+		public static CLPLearningObjectives LearningObjectives { get { return SYMETRO.Entities.CLPCache.LearningObjectives; } }
+		public static CLPSchoolPlanStatuses SchoolPlanStatuses { get { return SYMETRO.Entities.CLPCache.SchoolPlanStatuses; } }
+		public static string DefaultSchoolPlanExportDirectory { get { return SYMETRO.Entities.CLPCache.DefaultSchoolPlanExportDirectory; } }
+		public static string DefaultLearningObjectiveExportDirectory { get { return SYMETRO.Entities.CLPCache.DefaultLearningObjectiveExportDirectory; } }
+		public static string DefaultStudyTopicExportDirectory { get { return SYMETRO.Entities.CLPCache.DefaultStudyTopicExportDirectory; } }
+		public static string DefaultLearningObjectiveImportDirectory { get { return SYMETRO.Entities.CLPCache.DefaultLearningObjectiveImportDirectory; } }
+		public static string DefaultStudyTopicImportDirectory { get { return SYMETRO.Entities.CLPCache.DefaultStudyTopicImportDirectory; } }
+		public static DateTime DefaultReferenceDate { get { return SYMETRO.Entities.CLPCache.DefaultReferenceDate; } }
+		public static DateTime LastChosenReferenceDate { get { return SYMETRO.Entities.CLPCache.LastChosenReferenceDate; } set { SYMETRO.Entities.CLPCache.LastChosenReferenceDate = value; } }
+		public static bool ReferenceDatePromptRequired { get { return SYMETRO.Entities.CLPCache.ReferenceDatePromptRequired; } set { SYMETRO.Entities.CLPCache.ReferenceDatePromptRequired = value; } }
+		public static bool InEmployeeTable { get { return SYMETRO.Entities.CLPCache.InEmployeeTable; } }
+		public static CLPEmployeeSummary LoggedOnUser { get { return SYMETRO.Entities.CLPCache.LoggedOnUser; } }
+		public static CLPSubjectSummary FindSubjectByCode(string code) { return SYMETRO.Entities.CLPCache.FindSubjectByCode(code); }
+		public static CLPNCYear FindNCYearByCode(string code) { return SYMETRO.Entities.CLPCache.FindNCYearByCode(code); }
+		public static CLPTeachingStrategyType FindTeachingStrategyTypeByCode(string code) { return SYMETRO.Entities.CLPCache.FindTeachingStrategyTypeByCode(code); }
+		public static DocumentType FindDocumentTypeByCode(string code) { return SYMETRO.Entities.CLPCache.FindDocumentTypeByCode(code); }
+		public static CLPLearningStyle FindLearningStyleByCode(string code) { return SYMETRO.Entities.CLPCache.FindLearningStyleByCode(code); }
+		public static void PopulateSubjects(DataTable subjects, DataRelation subjectNCYears) { SYMETRO.Entities.CLPCache.PopulateSubjects(subjects, subjectNCYears); }
+		public static void PopulateLOs(DataTable teachingStrategies, DataRelation teachingStrategyNCYears, DataTable strategyHeadings, DataTable learningObjectives) { SYMETRO.Entities.CLPCache.PopulateLOs(teachingStrategies, teachingStrategyNCYears, strategyHeadings, learningObjectives); }
+		public static void PopulateLearningStyles(DataTable learningStyles) { SYMETRO.Entities.CLPCache.PopulateLearningStyles(learningStyles); }
 	}
 }

@@ -6,8 +6,8 @@ namespace SYMETRO.Processes
     using System.IO;
     using System.Xml;
     using System.Xml.Schema;
-    using CLPUtilities;
-    using DatabaseCommandCreator;
+    using static CLPUtilities;
+    using static DatabaseCommandCreator;
     using SYMETRO.Entities;
 
     #region CLPStudyTopicDetail class declarations
