@@ -1,6 +1,7 @@
 #!/bin/bash
 # Builds every project and runs all tests, starting the servers the tests need when they are not
-# running: MariaDB (with the test user and database).
+# running: MariaDB (with the test user and database) and the online service stand-in (with its
+# certificate and host names).
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -14,6 +15,12 @@ mysql -uroot -e "CREATE DATABASE IF NOT EXISTS norvelor_test;
   CREATE USER IF NOT EXISTS 'norvelor'@'127.0.0.1' IDENTIFIED BY 'norvelor';
   GRANT ALL ON norvelor_test.* TO 'norvelor'@'localhost';
   GRANT ALL ON norvelor_test.* TO 'norvelor'@'127.0.0.1';"
+
+bash stubs/OnlineService/make-cert.sh
+if ! curl -s -o /dev/null http://127.0.0.1:8070/; then
+    nohup python3 stubs/OnlineService/server.py > /tmp/norvelor-online.log 2>&1 &
+    sleep 1
+fi
 
 dotnet build Norvelor.slnx
 dotnet test tests/Tests.csproj --no-build

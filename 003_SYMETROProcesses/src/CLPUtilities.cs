@@ -199,7 +199,7 @@ namespace SYMETRO.Processes
 			/// <summary>
 			/// The cache of selected schemas required for an import of text.
 			/// </summary>
-			private static XmlSchemaCollection schemaCollection;
+			private static XmlSchemaSet schemaCollection;
 
 			/// <summary>
 			/// True if validation failed.
@@ -211,11 +211,11 @@ namespace SYMETRO.Processes
 			/// </summary>
 			static XML()
 			{
-				// Schema files are looked up beside the running executable, not in the working
-				// directory.
-				string path = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+				// Schema files are looked up in the program's folder (its application base), not in
+				// the working directory: under Mono the process's main module is the runtime itself.
+				string path = AppDomain.CurrentDomain.BaseDirectory;
 
-				schemaCollection = new XmlSchemaCollection();
+				schemaCollection = new XmlSchemaSet();
 				// The schemas are loaded once for the whole process. A missing file makes this
 				// type fail to initialise.
 				schemaCollection.Add(null, Path.Combine(path, SCHEMA_STUDYTOPICS));
@@ -272,14 +272,18 @@ namespace SYMETRO.Processes
 				XmlParserContext context = new XmlParserContext(null, null, null, XmlSpace.None, sourceEncoding);
 				
 				//Validate File Type
-				XmlValidatingReader reader = new XmlValidatingReader(stream, XmlNodeType.Document, context);
+				// Reader settings with a schema set: Mono's XmlValidatingReader never finds the
+				// schemas of an XmlSchemaCollection. Warnings are reported, as that reader did.
+				XmlReaderSettings reader = new XmlReaderSettings();
 				// External resources are not resolved, so only the cached schemas are used.
 				reader.XmlResolver = null;
 
 				reader.Schemas.Add(schemaCollection);
 				reader.ValidationType = ValidationType.Schema;
+				reader.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
 				reader.ValidationEventHandler += new ValidationEventHandler(validatingReader_ValidationEventHandler);
-				while (reader.Read());
+				XmlReader validating = XmlReader.Create(stream, reader, context);
+				while (validating.Read());
 				return (!validatingFailed);
 			}
 

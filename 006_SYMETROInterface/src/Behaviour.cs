@@ -223,7 +223,7 @@ namespace SYMETROInterface
 
                         string student_id = student.StudentSummary.ID.ToString();
                         string points = student.EventPoints.ToString();
-                        string total_points = maintainDetail.StudentBehaviour.NegativeBehaviours.GetBehaviourPointsYearly
+                        string total_points = maintainDetail.StudentBehaviour.PositiveBehaviours.GetBehaviourPointsYearly
                             (maintainDetail.StudentBehaviour.PersonSummary.PersonID, SYMETRO.Entities.Cache.DBMinDate, SYMETRO.Entities.StudentCache.CurrentAcademicYear.EndDate).ToString();
                         string action_Date = student.OutcomeDate.ToString("O");
                         string comms = "No";

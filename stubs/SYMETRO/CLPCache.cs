@@ -151,10 +151,17 @@ namespace SYMETRO.Entities
 
     public static class CLPXmlSchema
     {
-        static XmlDocument New(string root) { var d = new XmlDocument(); d.AppendChild(d.CreateXmlDeclaration("1.0", "utf-8", null)); d.AppendChild(d.CreateElement(root)); return d; }
-        public static XmlDocument CreateNewLODocument() => New("TeachingStrategies");
-        public static XmlDocument CreateNewPoSRDocument() => New("ProgrammesOfStudy");
-        public static XmlDocument CreateNewSTDocument() => New("StudyTopics");
+        // The roots and namespaces that 003's import wizards check; the items below the root are in no namespace.
+        static XmlDocument New(string root, string ns) { var d = new XmlDocument(); d.AppendChild(d.CreateXmlDeclaration("1.0", "utf-8", null)); d.AppendChild(d.CreateElement(root, ns)); return d; }
+        public static XmlDocument CreateNewLODocument() => New("CLPLearningObjectivesRoot", "http://www.curriculum.example/CLPLO");
+        public static XmlDocument CreateNewPoSRDocument() => New("CLPPoSRequirementsRoot", "http://www.symetro.co.uk/CLPPR");
+        public static XmlDocument CreateNewSTDocument() => New("CLPStudyTopicsRoot", "http://www.schoolinfo.example/CLPST");
+        /// <summary>Adds a lookup (Subject, KeyStage, NCYear, ...) to the document's root once per code.</summary>
+        internal static void Lookup(XmlDocument d, Entity e, string tag, params string[] cols)
+        {
+            if (e == null || d.DocumentElement.ChildNodes.OfType<XmlElement>().Any(x => x.LocalName == tag && x.GetAttribute("code") == e.Cd)) return;
+            d.DocumentElement.PrependChild(e.ToXml(d, tag, cols));
+        }
         /// <summary>Reads &lt;DocumentType code= description=/&gt; children of root into the list.</summary>
         public static void ProcessDocumentTypesFromXML(XmlElement root, DocumentTypes documentTypes)
         { foreach (XmlElement e in root.SelectNodes("DocumentType")) documentTypes.L.Add(new DocumentType(Xml.Row1(e))); }

@@ -43,9 +43,10 @@ namespace SYMETRO.Entities
         public CLPAcademicYear ItemCurrent() => L.FirstOrDefault(y => y.StartDate <= DateTime.Today && DateTime.Today <= y.EndDate) ?? L.OrderBy(y => y.StartDate).LastOrDefault();
     }
     public class CLPActive { internal CLPActive(string code) { Code = code; } public string Code { get; } }
-    public class CLPLinearDates
+    public class CLPLinearDates : IEnumerable
     {
         internal readonly List<DateTime> Dates;
+        public IEnumerator GetEnumerator() => Dates.GetEnumerator();
         internal CLPLinearDates(IEnumerable<DateTime> d) { Dates = d.OrderBy(x => x).ToList(); }
         /// <summary>The dates inside the academic year (flag: also those before it, up to its end).</summary>
         public CLPLinearDates Intersection(CLPAcademicYear academicYear, bool flag) =>
@@ -59,7 +60,7 @@ namespace SYMETRO.Entities
     public class CLPKeyStages : CodedList<CLPKeyStage>
     {
         internal CLPKeyStages(DataTable t) : base(t, r => new CLPKeyStage(r)) { }
-        public CLPKeyStages(XmlElement root) : this(Xml.Table(root)) { }
+        public CLPKeyStages(XmlElement root) : this(Xml.Table(root, "KeyStage")) { }
     }
     public class CLPKeyStagePair : Pair<CLPKeyStage> { public CLPKeyStagePair(CLPKeyStage imported, CLPKeyStage existing) : base(imported, existing) { } public CLPKeyStage ImportedKeyStage => Imported; }
     public class CLPNCYear : CodedEntity
@@ -81,7 +82,7 @@ namespace SYMETRO.Entities
             foreach (var k in Xml.Kids(parent, rel))
                 if (CLPCache.NCYears?.L.FirstOrDefault(y => Equals(Store.Text(y.NCYearIDAttribute.Value), Store.Text(k["nc_year_id"]))) is CLPNCYear y) L.Add(y);
         }
-        public CLPNCYears(XmlElement root) : this(Xml.Table(root)) { }
+        public CLPNCYears(XmlElement root) : this(Xml.Table(root, "NCYear")) { }
         public void Add(CLPNCYear ncYear) { if (!L.Contains(ncYear)) L.Add(ncYear); }
         public int Count => L.Count;
         public object ItemByIndex(int index) => L[index];
@@ -98,7 +99,7 @@ namespace SYMETRO.Entities
     public class CLPTeachingStrategyTypes : CodedList<CLPTeachingStrategyType>
     {
         internal CLPTeachingStrategyTypes(DataTable t) : base(t, r => new CLPTeachingStrategyType(r)) { }
-        public CLPTeachingStrategyTypes(XmlElement root) : this(Xml.Table(root)) { }
+        public CLPTeachingStrategyTypes(XmlElement root) : this(Xml.Table(root, "TeachingStrategyType")) { }
     }
     public class CLPTeachingStrategyTypePair : Pair<CLPTeachingStrategyType> { public CLPTeachingStrategyTypePair(CLPTeachingStrategyType imported, CLPTeachingStrategyType existing) : base(imported, existing) { } public CLPTeachingStrategyType ImportedTeachingStrategyType => Imported; }
     public class CLPLearningStyle : CodedEntity
@@ -113,7 +114,7 @@ namespace SYMETRO.Entities
     public class CLPLearningStyles : CodedList<CLPLearningStyle>
     {
         internal CLPLearningStyles(DataTable t) : base(t, r => new CLPLearningStyle(r)) { }
-        public CLPLearningStyles(XmlElement root) : this(Xml.Table(root)) { }
+        public CLPLearningStyles(XmlElement root) : this(Xml.Table(root, "LearningStyle")) { }
     }
     public class CLPLearningStylePair : Pair<CLPLearningStyle> { public CLPLearningStylePair(CLPLearningStyle imported, CLPLearningStyle existing) : base(imported, existing) { } public CLPLearningStyle ImportedLearningStyle => Imported; }
     public class CLPDeliveryStatus : CodedEntity
@@ -162,14 +163,19 @@ namespace SYMETRO.Entities
         public CLPNCYears NCYears { get; internal set; }
         public int SubjectCodeID => ID;
         public IntegerAttribute SubjectCodeIDAttribute => I("subject_code_id");
+        // Read by 006 (Subjects.cs).
+        public EntityAttribute CodeAttribute => S("code");
+        public EntityAttribute TitleAttribute => S("title");
+        public EntityAttribute ActiveAttribute => B("active");
         public void BuildSubjectSaveXML(DatabaseXMLParameter p) => p.Add(this);
         public static string[] GetSaveXMLColumnNames() => new[] { "subject_code_id", "code", "title", "active", "default" };
     }
     public class CLPSubjectSummarys : CodedList<CLPSubjectSummary>
     {
         internal CLPSubjectSummarys(DataTable table, DataRelation ncYears) { Fill(table, r => new CLPSubjectSummary(r, ncYears)); }
+        public CLPSubjectSummarys() { }   // 006 (Subjects.cs) makes an empty list
         public CLPSubjectSummarys(DataTable table) : this(table, null) { }
-        public CLPSubjectSummarys(XmlElement root) : this(Xml.Table(root)) { }
+        public CLPSubjectSummarys(XmlElement root) : this(Xml.Table(root, "Subject")) { }
         public void Remove(CLPSubjectSummary item) => L.RemoveAll(s => s == item || s.ID == item.ID);
         /// <summary>Puts the saved subject's summary in place of the one with its ID, or adds it.</summary>
         public void Update(CLPSubject item)

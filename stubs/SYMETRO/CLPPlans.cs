@@ -32,6 +32,8 @@ namespace SYMETRO.Entities
         internal void Assign(Entity source) => Copy(source);
     }
 
+    /// <summary>From a data set: 0 the plan, 1 subject planning cohorts, 2 classes, 3 class NC years (class_id, nc_year_id),
+    /// 4 applied study topics, 5 assigned classes (each by subject_planning_cohort_id).</summary>
     public class CLPSchoolPlan : CLPPart, IIDEntity
     {
         public const string ENTITY_NAME = "school plan";
@@ -39,8 +41,16 @@ namespace SYMETRO.Entities
         public CLPSchoolPlan(DataSet ds) : base(ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null)
         {
             Needed = new[] { "name" };
-            if (ds.Tables.Count > 1) SubjectPlanningCohorts.Fill(ds.Tables[1], r => new CLPSubjectPlanningCohort(r));
-            if (ds.Tables.Count > 2) Classes.Fill(ds.Tables[2], r => new CLPClassSummary(r, null, null, null));
+            DataTable t(int i) => ds.Tables.Count > i ? ds.Tables[i] : null;
+            var years = t(3) == null ? null : ds.Relations.Add("class_nc_years", t(2).Columns["class_id"], t(3).Columns["class_id"], false);
+            Classes.Fill(t(2), r => new CLPClassSummary(r, years, null, null));
+            SubjectPlanningCohorts.Fill(t(1), r => new CLPSubjectPlanningCohort(r));
+            foreach (var c in SubjectPlanningCohorts.L)
+            {
+                bool mine(DataRow r) => Store.Text(r["subject_planning_cohort_id"]) == Store.Text(c.SubjectPlanningCohortID);
+                foreach (DataRow r in t(4)?.Select().Where(mine) ?? new DataRow[0]) c.AppliedStudyTopics.Add(new CLPAppliedStudyTopic(r));
+                foreach (DataRow r in t(5)?.Select().Where(mine) ?? new DataRow[0]) c.AssignedClasses.Add(new CLPAssignedClass(r) { Class = Classes.L.FirstOrDefault(k => Store.Text(k.ClassID) == Store.Text(r["class_id"])) });
+            }
         }
         public int ID => SchoolPlanID;
         public int SchoolPlanID => G<int>("school_plan_id");
@@ -99,6 +109,7 @@ namespace SYMETRO.Entities
     public class CLPAssignedClass : CLPPart
     {
         public CLPAssignedClass(int subjectPlanningCohortID) { P("subject_planning_cohort_id", subjectPlanningCohortID); }
+        internal CLPAssignedClass(DataRow r) : base(r) { }
         public int AssignedClassID => G<int>("assigned_class_id");
         public CLPClassSummary Class { get => G<CLPClassSummary>("class"); set { P("class", value); P("class_id", value?.ClassID); } }
         public bool AnyLessonsTaught { get => G<bool>("any_lessons_taught"); set => P("any_lessons_taught", value); }
@@ -106,6 +117,7 @@ namespace SYMETRO.Entities
     public class CLPAppliedStudyTopic : CLPPart
     {
         public const int DEFAULT_APPLIED_LESSON_PERIODS = 6;
+        internal CLPAppliedStudyTopic(DataRow r) : base(r) { }
         public CLPAppliedStudyTopic(int subjectPlanningCohortID, CLPAcademicYear academicYear)
         { P("subject_planning_cohort_id", subjectPlanningCohortID); AppliedLessonPeriods = DEFAULT_APPLIED_LESSON_PERIODS; StartDate = academicYear?.StartDate ?? DateTime.Today; }
         public int AppliedStudyTopicID => G<int>("applied_study_topic_id");
@@ -125,15 +137,16 @@ namespace SYMETRO.Entities
         internal CLPAppliedStudyTopicAssignedClassSummary(DataSet ds) : base(ds) { }
         public EntityAttribute NotesAttribute => S("notes");
     }
-    /// <summary>From a data set: 0 the row, 1 applied lesson plans, 2 lesson plans, 3 documents, 4 learning objective links.</summary>
+    /// <summary>From a data set laid out as CLPLessonPlanDetail reads it: 0 the row, 1 subject times (not kept), 2 documents,
+    /// 3 learning objective links, 4 applied lesson plans, 5 lesson plans (6-8 their documents, objectives, styles).</summary>
     public class CLPAppliedStudyTopicAssignedClass : CLPAppliedStudyTopicAssignedClassSummary, ICLPStudyTopic
     {
         public CLPAppliedStudyTopicAssignedClass(DataSet ds) : base(ds)
         {
-            if (ds.Tables.Count > 2) LessonPlans.Fill(ds.Tables[2], r => new CLPLessonPlan(r));
-            if (ds.Tables.Count > 1) AppliedLessonPlans.Fill(ds.Tables[1], r => new CLPAppliedLessonPlan(r, LessonPlans.L.FirstOrDefault(l => Store.Text(l.LessonPlanID) == Store.Text(r["lesson_plan_id"]))));
-            if (ds.Tables.Count > 3) Documents = new Documents(ds.Tables[3]);
-            if (ds.Tables.Count > 4) LearningObjectives.Fill(ds.Tables[4], r => new CLPStudyTopicLearningObjective(r));
+            if (ds.Tables.Count > 5) LessonPlans.Fill(ds.Tables[5], r => new CLPLessonPlan(r));
+            if (ds.Tables.Count > 4) AppliedLessonPlans.Fill(ds.Tables[4], r => new CLPAppliedLessonPlan(r, LessonPlans.L.FirstOrDefault(l => Store.Text(l.LessonPlanID) == Store.Text(r["lesson_plan_id"]))));
+            if (ds.Tables.Count > 2) Documents = new Documents(ds.Tables[2]);
+            if (ds.Tables.Count > 3) LearningObjectives.Fill(ds.Tables[3], r => new CLPStudyTopicLearningObjective(r));
         }
         public int AppliedStudyTopicAssignedClassID => G<int>("applied_study_topic_assigned_class_id");
         public EntityAttribute AppliedStudyTopicAssignedClassIDAttribute => I("applied_study_topic_assigned_class_id");
@@ -320,15 +333,25 @@ namespace SYMETRO.Entities
         internal override IEnumerable<Entity> Parts => SubjectTimes.L.Cast<Entity>().Concat(LessonPlans.L);
         static readonly string[] Cols = { "study_topic_id", "name", "short_name", "overview", "desired_lesson_periods", "active", "content_template", "evaluation_template", "observation_template", "report_text" };
         public string GetStudyTopicNCYearsSaveXMLContent() { var p = new DatabaseXMLParameter(); BuildStudyTopicNCYearsSaveXML(p); return p.XMLContent(CLPNCYear.GetIDSaveXMLColumnNames("study_topic_id")); }
-        /// <summary>Exports as &lt;StudyTopic ...&gt; with &lt;SubjectTime subject= time= main=/&gt;, &lt;NCYear code=/&gt;, &lt;LessonPlan .../&gt;, &lt;Document .../&gt; (binaries base64).</summary>
+        /// <summary>Exports as &lt;StudyTopic ...&gt; with &lt;SubjectTime subject= time= main=/&gt;, &lt;NCYear code=/&gt;, &lt;LessonPlan ...&gt; (with &lt;LearningStyle code=/&gt;), &lt;Document .../&gt; (binaries base64).</summary>
         public void BuildStudyTopicsExportXML(XmlDocument document, DocumentBinarys binaries)
         {
             var e = ToXml(document, "StudyTopic", Cols);
             foreach (var t in SubjectTimes.L) { t.P("subject", t.Subject?.Code); e.AppendChild(t.ToXml(document, "SubjectTime", "subject", "time", "main")); }
             foreach (var y in NCYears.L) e.AppendChild(y.ToXml(document, "NCYear", "code"));
-            foreach (var l in LessonPlans.L) e.AppendChild(l.ToXml(document, "LessonPlan", "title", "lesson_periods", "active", "default", "display_order"));
-            foreach (var d in Documents.L) { var x = d.ToXml(document, "Document", Document.Cols); if (binaries?[d.ID] is byte[] b) x.InnerText = Convert.ToBase64String(b); e.AppendChild(x); }
+            foreach (var l in LessonPlans.L)
+            { var x = l.ToXml(document, "LessonPlan", "title", "lesson_periods", "active", "default", "display_order"); foreach (var s in l.Styles) x.AppendChild(s.ToXml(document, "LearningStyle", "code")); e.AppendChild(x); }
+            foreach (var d in Documents.L)
+            {
+                var type = CLPCache.DocumentTypes?.L.FirstOrDefault(y => y.IDAttribute.Value == d.G<int>("document_type_id"));
+                d.P("document_type", type?.Code ?? d.G<string>("document_type"));
+                var x = d.ToXml(document, "Document", Document.Cols.Concat(new[] { "document_type" }).ToArray()); if (binaries?[d.ID] is byte[] b) x.InnerText = Convert.ToBase64String(b); e.AppendChild(x);
+                CLPXmlSchema.Lookup(document, type, "DocumentType", "code", "description");
+            }
             (document.DocumentElement ?? document.AppendChild(document.CreateElement("StudyTopics"))).AppendChild(e);
+            foreach (var t in SubjectTimes.L) CLPXmlSchema.Lookup(document, t.Subject, "Subject", "code", "title");
+            foreach (var y in NCYears.L) CLPXmlSchema.Lookup(document, y, "NCYear", "code", "description");
+            foreach (var s in LessonPlans.L.SelectMany(l => l.Styles)) CLPXmlSchema.Lookup(document, s, "LearningStyle", "code", "description");
         }
         public void BuildNameLoadXML(DatabaseXMLParameter p) => p.Add(this);
         public void BuildStudyTopicSaveXML(DatabaseXMLParameter p) => p.Add(this);
@@ -341,11 +364,12 @@ namespace SYMETRO.Entities
         public void BuildStudyTopicLessonPlanLearningStylesSaveXML(DatabaseXMLParameter p) { foreach (var l in LessonPlans.L) foreach (var s in l.Styles) p.Add("lesson_plan_id", l.LessonPlanID, "learning_style_id", s.LearningStyleIDAttribute.Value); }
         public static string[] GetNameLoadXMLColumnNames() => new[] { "study_topic_id", "name" };
         public static string[] GetSaveXMLColumnNames() => Cols;
-        internal void Read(XmlElement e, CLPSubjectSummarys subjects, CLPNCYears ncYears, DocumentBinarys binaries)
+        internal void Read(XmlElement e, CLPSubjectSummarys subjects, CLPNCYears ncYears, CLPLearningStyles learningStyles, DocumentBinarys binaries)
         {
             foreach (XmlElement t in e.SelectNodes("SubjectTime")) { var st = new CLPStudyTopicSubjectTime(Xml.Row1(t)); st.P("subject_code_id", subjects?.ByCode(t.GetAttribute("subject"))?.ID); SubjectTimes.Add(st); }
             foreach (XmlElement y in e.SelectNodes("NCYear")) if (ncYears?.ByCode(y.GetAttribute("code")) is CLPNCYear n) NCYears.Add(n);
-            foreach (XmlElement l in e.SelectNodes("LessonPlan")) LessonPlans.Add(new CLPLessonPlan(Xml.Row1(l)));
+            foreach (XmlElement l in e.SelectNodes("LessonPlan"))
+            { var p = new CLPLessonPlan(Xml.Row1(l)); foreach (XmlElement s in l.SelectNodes("LearningStyle")) if (learningStyles?.ByCode(s.GetAttribute("code")) is CLPLearningStyle ls) p.Styles.Add(ls); LessonPlans.Add(p); }
             foreach (XmlElement d in e.SelectNodes("Document")) { var doc = new Document(Xml.Row1(d)); Documents.Add(doc); if (d.InnerText != "") binaries?.Add(doc.ID, Convert.FromBase64String(d.InnerText)); }
         }
     }
@@ -354,7 +378,7 @@ namespace SYMETRO.Entities
         public CLPStudyTopics(XmlElement root, CLPSubjectSummarys subjects, CLPNCYears ncYears, DocumentTypes documentTypes, CLPLearningStyles learningStyles, DocumentBinarys binaries)
         {
             foreach (XmlElement e in root.SelectNodes("StudyTopic"))
-            { var t = new CLPStudyTopic(new DataSet()); t.Row = Xml.Row1(e); t.Read(e, subjects, ncYears, binaries); L.Add(t); }
+            { var ds = new DataSet(); ds.Tables.Add(Xml.Row1(e).Table); var t = new CLPStudyTopic(ds); t.Read(e, subjects, ncYears, learningStyles, binaries); L.Add(t); }
         }
     }
 

@@ -29,7 +29,8 @@ namespace SYMETRO.Entities
         public EntityAttribute ParentHeadingAttribute => A("parent", typeof(H));
         public EntityAttribute CodeAttribute => S("code");
         public EntityAttribute LabelAttribute => S("label");
-        public bool SameParent(S other) => other != null && Equals(Head, other.Head) && Equals(Owner, other.Owner);
+        /// <summary>True when both sit under a parent heading (or, at the top, an owner) of the same code.</summary>
+        public bool SameParent(S other) => other != null && Equals(Head?.Cd, other.Head?.Cd) && Equals(Owner?.Cd, other.Owner?.Cd);
         internal XmlElement Export(XmlDocument d, string tag, IEnumerable<Entity> kids, params string[] cols)
         { var e = ToXml(d, tag, cols); foreach (var k in kids) e.AppendChild(k.Export(d)); return e; }
     }
@@ -76,6 +77,7 @@ namespace SYMETRO.Entities
             var e = ToXml(document, "ProgrammeOfStudy", "code", "label", "subject", "key_stage");
             foreach (var h in PoSHeadings.L) e.AppendChild(h.Export(document));
             (document.DocumentElement ?? document.AppendChild(document.CreateElement("ProgrammesOfStudy"))).AppendChild(e);
+            CLPXmlSchema.Lookup(document, Subject, "Subject", "code", "title"); CLPXmlSchema.Lookup(document, KeyStage, "KeyStage", "code", "description");
         }
         public static string[] GetSaveXMLColumnNames() => new[] { "programme_of_study_id", "code", "label", "subject_code_id", "key_stage_id", "active" };
         internal void Read(XmlElement e, CLPPoSHeading parent)
@@ -146,7 +148,8 @@ namespace SYMETRO.Entities
     {
         public const string ENTITY_NAME = "teaching strategy";
         public CLPTeachingStrategy() { Needed = new[] { "code", "label" }; }
-        public CLPTeachingStrategy(DataSet ds) : base(ds) { Needed = new[] { "code", "label" }; if (ds.Tables.Count > 1) NCYears = new CLPNCYears(Row, ds.Relations.Count > 0 ? ds.Relations[0] : null); }
+        /// <summary>From a data set: table 0 the strategy, table 1 (if any) its nc_year_id rows.</summary>
+        public CLPTeachingStrategy(DataSet ds) : base(ds) { Needed = new[] { "code", "label" }; if (ds.Tables.Count > 1) foreach (DataRow r in ds.Tables[1].Rows) if (CLPCache.NCYears?.L.FirstOrDefault(y => Store.Text(y.NCYearIDAttribute.Value) == Store.Text(r["nc_year_id"])) is CLPNCYear y) NCYears.Add(y); }
         internal CLPTeachingStrategy(DataRow r, DataRelation ncYears) : base(r) { NCYears = new CLPNCYears(r, ncYears); }
         public int ID => G<int>("teaching_strategy_id");
         public bool Active { get => G<bool>("active"); set => P("active", value); }
@@ -178,6 +181,9 @@ namespace SYMETRO.Entities
             var e = ToXml(document, "TeachingStrategy", "code", "label", "subject", "type", "nc_years");
             foreach (var h in StrategyHeadings.L) e.AppendChild(h.Export(document));
             (document.DocumentElement ?? document.AppendChild(document.CreateElement("TeachingStrategies"))).AppendChild(e);
+            CLPXmlSchema.Lookup(document, Subject, "Subject", "code", "title");
+            CLPXmlSchema.Lookup(document, CLPCache.TeachingStrategyTypes?.ByCode(TeachingStrategyTypeCodes[0]), "TeachingStrategyType", "code", "description");
+            foreach (var y in NCYears.L) CLPXmlSchema.Lookup(document, y, "NCYear", "code", "description");
         }
         public static string[] GetSaveXMLColumnNames() => new[] { "teaching_strategy_id", "code", "label", "subject_code_id", "teaching_strategy_type_id", "active" };
         internal void Read(XmlElement e, CLPStrategyHeading parent)

@@ -10,7 +10,7 @@ using System.Xml;
 
 namespace SYMETRO.Entities
 {
-    public interface IIDEntity { int ID { get; } }
+    public interface IIDEntity { int ID { get; set; } }
     public enum InformationDomainEnum { None }
 
     /// <summary>A value holder: current and previous (last saved) value, null state, read-only flag, length limits.</summary>
@@ -32,9 +32,11 @@ namespace SYMETRO.Entities
             if (o == null || o is DBNull) v = null;
             else if (T == typeof(bool) && o is string s) v = s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase);
             else if (T == typeof(object) || T.IsInstanceOfType(o)) v = o;
-            else v = Convert.ChangeType(o, T, CultureInfo.InvariantCulture);
+            else v = Convert.ChangeType(o, Nullable.GetUnderlyingType(T) ?? T, CultureInfo.InvariantCulture);
         }
         internal X Get<X>(object o) => o == null ? default(X) : (X)o;
+        /// <summary>The value as text (empty when null).</summary>
+        public override string ToString() => Store.Text(v);
     }
     public class IntegerAttribute : EntityAttribute
     {
@@ -67,7 +69,8 @@ namespace SYMETRO.Entities
 
     public class ValidationError
     {
-        internal readonly string Message, Property;
+        public readonly string Message;
+        internal readonly string Property;
         public ValidationError(string message, string property) { Message = message; Property = property; }
         public ValidationError(string message, string property, object extra) : this(message, property) { }
         public override string ToString() => Message;
@@ -87,9 +90,11 @@ namespace SYMETRO.Entities
     /// Base of the entities: value holders by column name, filled from a data row whose columns
     /// carry the same names (snake_case, e.g. subject_code_id, code, title, active).
     /// </summary>
-    public abstract class Entity
+    public abstract class Entity : IIDEntity
     {
         internal DataRow Row;
+        // An entity's own ID property answers reads; a set through IIDEntity writes the ID column.
+        int IIDEntity.ID { get => IdCol == null ? 0 : G<int>(IdCol); set { if (IdCol != null) P(IdCol, value); } }
         internal readonly Dictionary<string, EntityAttribute> At = new Dictionary<string, EntityAttribute>(StringComparer.OrdinalIgnoreCase);
         internal string[] Needed = new string[0];
         readonly ValidationErrors errors = new ValidationErrors();
@@ -133,7 +138,10 @@ namespace SYMETRO.Entities
         public void ClearChangeFlags() { foreach (var a in At.Values) a.Clear(); foreach (var e in Parts) e.ClearChangeFlags(); }
         public void UndoChanges() { foreach (var a in At.Values) a.Undo(); foreach (var e in Parts) e.UndoChanges(); }
         /// <summary>Copies the values of another entity of the same kind.</summary>
-        internal void Copy(Entity o) { foreach (var kv in o.At) { var a = A(kv.Key, kv.Value.T); a.v = kv.Value.v; a.p = kv.Value.p; } Row = o.Row; }
+        internal void Copy(Entity o)
+        {
+            if (o.Row != null) foreach (DataColumn c in o.Row.Table.Columns) if (!o.At.ContainsKey(c.ColumnName) && At.TryGetValue(c.ColumnName, out var m)) { m.Load(o.Row[c]); m.Clear(); }
+            foreach (var kv in o.At) { var a = A(kv.Key, kv.Value.T); a.v = kv.Value.v; a.p = kv.Value.p; } Row = o.Row; }
         internal XmlElement ToXml(XmlDocument d, string tag, params string[] cols)
         {
             var e = d.CreateElement(tag);
@@ -180,12 +188,12 @@ namespace SYMETRO.Entities
     {
         internal static string Rows(IEnumerable<Entity> items, params string[] cols)
         { var p = new DatabaseXMLParameter(); foreach (var e in items) p.Add(e); return p.XMLContent(cols); }
-        /// <summary>Reads the child elements of an exported list as rows (attributes are columns).</summary>
-        internal static DataTable Table(XmlElement root)
+        /// <summary>Reads the child elements (those named name, if given) of an exported list as rows (attributes are columns).</summary>
+        internal static DataTable Table(XmlElement root, string name = null)
         {
             var t = new DataTable();
             if (root != null)
-                foreach (XmlElement e in root.ChildNodes.OfType<XmlElement>())
+                foreach (XmlElement e in root.ChildNodes.OfType<XmlElement>().Where(x => name == null || x.LocalName == name))
                 {
                     foreach (XmlAttribute a in e.Attributes) if (!t.Columns.Contains(a.Name)) t.Columns.Add(a.Name);
                     var r = t.NewRow();

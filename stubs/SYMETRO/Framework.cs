@@ -63,10 +63,11 @@ namespace SYMETRO
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected IDbCommand createDatabaseCommandFromAttribute(string id) => fromCaller(GetType(), id);
 
-        /// <summary>Adds a parameter; an attribute holder gives its value (DBNull when null).</summary>
+        /// <summary>Adds a parameter; an attribute holder gives its value (DBNull when null), an entity its ID.</summary>
         protected static void addCommandParameter(IDbCommand command, string name, object value)
         {
             if (value is EntityAttribute a) value = a.v;
+            if (value is IIDEntity e) value = e.ID;
             IDbDataParameter p = command.CreateParameter();
             p.ParameterName = name;
             p.Value = value ?? DBNull.Value;

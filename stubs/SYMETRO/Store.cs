@@ -34,6 +34,8 @@ namespace SYMETRO.Entities
     //   </procedure>
     // </store>
     // A procedure with no matching answer gives an empty data set.
+    // The host data tables (<table> children of <store>) and report definitions that 006's
+    // readers, writers and reports use are described in Host006Data.cs.
     public sealed class Store
     {
         internal readonly XmlDocument Doc = new XmlDocument();
@@ -162,6 +164,8 @@ namespace SYMETRO.Entities
         public static string WildcardAny => "*";
         public static string WildcardSingle => "?";
         public static Database CurrentDatabase { get; private set; }
+        /// <summary>The earliest date the database holds.</summary>
+        public static DateTime DBMinDate => new DateTime(1900, 1, 1);
         public static CurrentUserInfo CurrentUser { get; private set; }
         static XmlElement user;
 
@@ -182,6 +186,9 @@ namespace SYMETRO.Entities
             CLPCache.Reset();
             return true;
         }
+
+        /// <summary>Ends the session: no database and no user until the next login.</summary>
+        public static void Logout() { CurrentDatabase = null; CurrentUser = null; user = null; }
 
         static string Access(string process) => (user?.SelectSingleNode("process[@name='" + process + "']") as XmlElement)?.GetAttribute("access");
         public static bool ProcessAvailable(string process) => user != null && Access(process) != "none";
