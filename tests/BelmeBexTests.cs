@@ -72,7 +72,7 @@ namespace Tests
             Assert.Equal(expected, Value(Call(type, more), xpath));
         }
 
-        const string Behaviour = "<behaviour><employee_id>2</employee_id><type>1</type><status>1</status><location>2</location><date>2024-11-05T10:00:00</date><comment>W-77 shouting</comment>"
+        internal const string Behaviour = "<behaviour><employee_id>2</employee_id><type>1</type><status>1</status><location>2</location><date>2024-11-05T10:00:00</date><comment>W-77 shouting</comment>"
             + "<time>1</time><activity_type></activity_type><bullying_type></bullying_type><event_instance_id>502</event_instance_id><class_id>12</class_id><students>"
             + "<student><student_id>102</student_id><points>4</points><role>1</role><outcome>2</outcome><outcome_date>2024-11-06</outcome_date></student>"
             + "<student><student_id>101</student_id><points>1</points><role>2</role></student></students></behaviour>";

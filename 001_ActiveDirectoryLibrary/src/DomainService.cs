@@ -14,7 +14,7 @@ namespace ActiveDirectoryLibrary
         private readonly string Username;
         private readonly string Password;
         private readonly DirectoryContextType DirectoryContextType;
-        private readonly DirectoryContext DirectoryContext;
+        private DirectoryContext DirectoryContext => new DirectoryContext(DirectoryContextType, Username, Password);
 
         public DomainService(string username, string password)
         {
@@ -24,7 +24,6 @@ namespace ActiveDirectoryLibrary
             // Context type is fixed to Domain, so the lookup below always starts from a single
             // domain.
             DirectoryContextType = DirectoryContextType.Domain;
-            DirectoryContext = new DirectoryContext(DirectoryContextType, Username, Password);
         }
 
         public List<Domain> GetAllDomains()

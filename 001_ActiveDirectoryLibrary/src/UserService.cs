@@ -133,6 +133,12 @@ namespace ActiveDirectoryLibrary
             return createdUser;
         }
 
+        public User GetUser(string userId)
+        {
+            UserPrincipal existingUserPrincipal = UserPrincipal.FindByIdentity(PrincipalContext, userId);
+            return UserTransformer.ReverseTransform(existingUserPrincipal);
+        }
+
         /// <summary>
         /// userId is any identity FindByIdentity accepts; when nothing matches it returns null.
         /// </summary>

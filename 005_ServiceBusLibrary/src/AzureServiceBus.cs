@@ -73,7 +73,20 @@ namespace ServiceBusLibrary
 
         public ActiveDirectoryLibrary.Models.User GetUser(string userId)
         {
-            return new ActiveDirectoryLibrary.Models.User();
+            try
+            {
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.OK;
+
+                return UserService.GetUser(userId);
+            }
+            catch (AuthenticationException e)
+            {
+                throw new WebFaultException<string>(e.Message, HttpStatusCode.Forbidden);
+            }
+            catch (Exception e)
+            {
+                throw new WebFaultException<string>(e.Message, HttpStatusCode.BadGateway);
+            }
         }
 
         public ActiveDirectoryLibrary.Models.User CreateUser(ActiveDirectoryLibrary.Models.User user)

@@ -7,6 +7,7 @@ using ServiceBusLibrary;
 using SYMETROInterface;
 using DalbeRio.Repositories;
 using wyDay.Controls;
+using Version = DalbeRio.Repositories.Version;
 
 namespace BelroRio
 {

@@ -310,7 +310,7 @@ namespace DalbeRio.Repositories.Symetro
         //Resolves a report file name to its full path and requires it to stay inside the Reports folder
         private static string reportFilePath(string fileName)
         {
-            string reportsFolder = Path.GetFullPath(string.Format(@"{0}Reports\", AppDomain.CurrentDomain.BaseDirectory));
+            string reportsFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Reports\"));
             string fullPath = Path.GetFullPath(reportsFolder + fileName);
             if (!fullPath.StartsWith(reportsFolder, StringComparison.OrdinalIgnoreCase))
             {
