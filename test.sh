@@ -1,7 +1,7 @@
 #!/bin/bash
 # Builds every project and runs all tests, starting the servers the tests need when they are not
-# running: MariaDB (with the test user and database) and the online service stand-in (with its
-# certificate and host names).
+# running: MariaDB (with the test user and database), the online service stand-in (with its
+# certificate and host names) and, without a display, Xvfb for the Norvelor window's tests.
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -19,6 +19,12 @@ mysql -uroot -e "CREATE DATABASE IF NOT EXISTS norvelor_test;
 bash stubs/OnlineService/make-cert.sh
 if ! curl -s -o /dev/null http://127.0.0.1:8070/; then
     nohup python3 stubs/OnlineService/server.py > /tmp/norvelor-online.log 2>&1 &
+    sleep 1
+fi
+
+if [ -z "${DISPLAY:-}" ]; then
+    pgrep -f "Xvfb :99" >/dev/null || (nohup Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
+    export DISPLAY=:99
     sleep 1
 fi
 
