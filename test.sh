@@ -15,6 +15,7 @@ mysql -uroot -e "CREATE DATABASE IF NOT EXISTS norvelor_test;
   CREATE USER IF NOT EXISTS 'norvelor'@'127.0.0.1' IDENTIFIED BY 'norvelor';
   GRANT ALL ON norvelor_test.* TO 'norvelor'@'localhost';
   GRANT ALL ON norvelor_test.* TO 'norvelor'@'127.0.0.1';"
+stubs/Directory/slapd.sh
 
 bash stubs/OnlineService/make-cert.sh
 if ! curl -s -o /dev/null http://127.0.0.1:8070/; then

@@ -47,26 +47,40 @@ namespace System.DirectoryServices.AccountManagement
         /// <summary>Runs work on a connection bound as the context's account (anonymous when it has none).</summary>
         internal T With<T>(Func<LdapConnection, T> work) => Bound(userName, password, work);
 
+        // One connection per server, kept open and bound again for each operation: closing one makes
+        // the LDAP library's reader thread die of an unhandled ObjectDisposedException under Mono.
+        private static readonly Dictionary<string, LdapConnection> Connections = new Dictionary<string, LdapConnection>();
+
         private T Bound<T>(string name, string secret, Func<LdapConnection, T> work)
         {
-            LdapConnection connection = new LdapConnection();
-            try
+            lock (Connections)
             {
-                connection.Connect(host, port);
-                if (!string.IsNullOrEmpty(name))
+                string key = host + ":" + port;
+                if (!Connections.TryGetValue(key, out LdapConnection connection) || !connection.Connected)
                 {
-                    string dn = FindDn(connection, name) ?? throw new AuthenticationException($"No account {name} under {Container}.");
-                    connection.Bind(3, dn, secret);
+                    connection = new LdapConnection();
+                    connection.Connect(host, port);
+                    Connections[key] = connection;
                 }
-                return work(connection);
-            }
-            catch (LdapException e) when (e.ResultCode == LdapException.INVALID_CREDENTIALS)
-            {
-                throw new AuthenticationException("The user name or password is incorrect.", e);
-            }
-            finally
-            {
-                if (connection.Connected) connection.Disconnect();
+                try
+                {
+                    connection.Bind(3, null, (string) null);
+                    if (!string.IsNullOrEmpty(name))
+                    {
+                        string dn = FindDn(connection, name) ?? throw new AuthenticationException($"No account {name} under {Container}.");
+                        connection.Bind(3, dn, secret);
+                    }
+                    return work(connection);
+                }
+                catch (LdapException e) when (e.ResultCode == LdapException.INVALID_CREDENTIALS)
+                {
+                    throw new AuthenticationException("The user name or password is incorrect.", e);
+                }
+                catch (LdapException e) when (e.ResultCode == LdapException.CONNECT_ERROR || e.ResultCode == LdapException.SERVER_DOWN)
+                {
+                    Connections.Remove(key);
+                    throw;
+                }
             }
         }
 
