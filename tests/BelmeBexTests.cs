@@ -25,14 +25,7 @@ namespace Tests
         }
 
         /// <summary>A fresh copy of the store as SYMETRO_STORE/school.xml; returns its path.</summary>
-        public static string PutStore()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "symetro-store-belmebex");
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "belmebex.xml"), Path.Combine(folder, "school.xml"), true);
-            Environment.SetEnvironmentVariable("SYMETRO_STORE", folder);
-            return Path.Combine(folder, "school.xml");
-        }
+        public static string PutStore() => TestData.PutStore("belmebex");
 
         static XmlDocument Call(string type, string more, string password = "secret", string school = "S1")
         {
@@ -162,10 +155,7 @@ namespace Tests
             BelmeBexTests.PutStore();
             // Where IncidentVerifier looks: the base folder's text followed by "Reports" (the test
             // host's base folder has no closing separator, a program's has).
-            var reports = AppDomain.CurrentDomain.BaseDirectory + "Reports";
-            Directory.CreateDirectory(reports);
-            foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Reports")))
-                File.Copy(file, Path.Combine(reports, Path.GetFileName(file)), true);
+            TestData.PutReports(AppDomain.CurrentDomain.BaseDirectory + "Reports");
 
             var verifier = new IncidentVerifier("srv", "school", "admin", "secret");
             Assert.True(verifier.DoesIncidentExist("homework", "achievement", 0));

@@ -13,10 +13,7 @@ namespace Tests
     {
         public static void LogIn(string store, string user, string password)
         {
-            var folder = Path.Combine(Path.GetTempPath(), "symetro-store-" + store);
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", store + ".xml"), Path.Combine(folder, "school.xml"), true);
-            Environment.SetEnvironmentVariable("SYMETRO_STORE", folder);
+            TestData.PutStore(store);
             Assert.True(Cache.Login("srv", "school", user, password));
         }
 

@@ -14,7 +14,7 @@ namespace Tests
     [Collection("database")]
     public class NorvelorTests
     {
-        static readonly string Online = Environment.GetEnvironmentVariable("NORVELOR_STANDIN_DATA") ?? "/tmp/norvelor-online";
+        static readonly string Online = TestData.Online;
 
         public NorvelorTests()
         {

@@ -20,7 +20,7 @@ namespace Tests
     [Collection("database")]
     public class ServiceTests
     {
-        static readonly string Online = Environment.GetEnvironmentVariable("NORVELOR_STANDIN_DATA") ?? "/tmp/norvelor-online";
+        static readonly string Online = TestData.Online;
         const string Site = "TESTSITE";
         const string Xslt = "<xslt><![CDATA[<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:template match=\"/\"><out><xsl:copy-of select=\"/*\"/></out></xsl:template></xsl:stylesheet>]]></xslt>";
         const string Symetro = "<school_id>S1</school_id><symetro_username>admin</symetro_username><symetro_password>secret</symetro_password>";
@@ -37,9 +37,7 @@ namespace Tests
             TestData.SetSetting("verify_attendance_writebacks", "0");
             BelmeBexTests.PutStore();
             var reports = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports");
-            Directory.CreateDirectory(reports);
-            foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Reports")))
-                File.Copy(file, Path.Combine(reports, Path.GetFileName(file)), true);
+            TestData.PutReports(reports);
             File.WriteAllText(Path.Combine(reports, "empty.RptDef"), "");
             mark = File.Exists(Path.Combine(Online, "posts.log")) ? new FileInfo(Path.Combine(Online, "posts.log")).Length : 0;
         }

@@ -16,6 +16,27 @@ namespace Tests
         public static string MySqlPassword => Environment.GetEnvironmentVariable("TEST_MYSQL_PASSWORD") ?? "norvelor";
         public static string MySqlDatabase => Environment.GetEnvironmentVariable("TEST_MYSQL_DATABASE") ?? "norvelor_test";
 
+        /// <summary>The online service stand-in's data folder.</summary>
+        public static string Online => Environment.GetEnvironmentVariable("NORVELOR_STANDIN_DATA") ?? "/tmp/norvelor-online";
+
+        /// <summary>A fresh copy of data/&lt;name&gt;.xml as SYMETRO_STORE/school.xml; returns its path.</summary>
+        public static string PutStore(string name)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "symetro-store-" + name);
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name + ".xml"), Path.Combine(folder, "school.xml"), true);
+            Environment.SetEnvironmentVariable("SYMETRO_STORE", folder);
+            return Path.Combine(folder, "school.xml");
+        }
+
+        /// <summary>Copies the report definitions of data/Reports into the given folder.</summary>
+        public static void PutReports(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Reports")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
+        }
+
         public static string[] MySqlArguments(string driver) => new[]
         {
             "--UserID=" + MySqlUser, "--Password=" + MySqlPassword, "--Server=127.0.0.1",
