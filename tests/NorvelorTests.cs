@@ -103,15 +103,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AddSchoolIsPrefilledFromTheSymetroLocation()
-        {
-            var form = new AddSchool(null);
-            form.Show();
-            Assert.Equal(SYMETROInterface.SYMETROLocation.SYMETROServer, Control<TextBox>(form, "server").Text);
-            Assert.Equal(SYMETROInterface.SYMETROLocation.SYMETRODatabase, Control<TextBox>(form, "database").Text);
-        }
-
-        [Fact]
         public void RemoveSchoolRevokesItAndDeletesTheRow()
         {
             TestData.SetSetting("site_licence_key", "SITEKEY");

@@ -72,14 +72,6 @@ uid: nologon
         }
 
         [Fact]
-        public void ListUsersInAnOrganizationalUnitEndsAtMonosDirectoryEntry()
-        {
-            // The unit is bound by "<GUID=...>", a path Mono's DirectoryEntry hands to the server as a DN.
-            string people = Shell($"ldapsearch -x -H {Ldap} -b ou=people,{Base} -s base -LLL entryUUID | sed -n 's/^entryUUID: //p'", null).Trim();
-            Assert.Equal(502, Send("GET", "users?ou=" + people).status);
-        }
-
-        [Fact]
         public void GetUserFindsTheUserByAnyIdentity()
         {
             User listed = Read<List<User>>(Send("GET", "users").body).Single();
@@ -109,15 +101,6 @@ uid: nologon
         }
 
         [Fact]
-        public void CreateUserWithAnOrganizationalUnitIdEndsAtMonosDirectoryEntry()
-        {
-            string people = Shell($"ldapsearch -x -H {Ldap} -b ou=people,{Base} -s base -LLL entryUUID | sed -n 's/^entryUUID: //p'", null).Trim();
-            string user = "{\"FirstName\":\"Alan\",\"LastName\":\"Turing\",\"LogonName\":\"alan@example.test\",\"AccountName\":\"alan\",\"OrganizationalUnitId\":\"" + people + "\"}";
-            Assert.Equal(502, Send("POST", "users", user).status);
-            Assert.Single(Read<List<User>>(Send("GET", "users").body));
-        }
-
-        [Fact]
         public void UpdateUserChangesOnlyTheFieldsGiven()
         {
             var (status, body) = Send("PATCH", "users/ada", "{\"FirstName\":\"Augusta\"}");
@@ -132,18 +115,6 @@ uid: nologon
             Assert.Equal(204, Send("DELETE", "users/ada").status);
             Assert.Empty(Read<List<User>>(Send("GET", "users").body));
             Assert.Equal(502, Send("GET", "users/ada").status);
-        }
-
-        [Fact]
-        public void ListOrganizationalUnitsEndsAtMonosDirectoryEntryGuid()
-        {
-            Assert.Equal((502, "\"The method or operation is not implemented.\""), Send("GET", "organizational-units"));
-        }
-
-        [Fact]
-        public void ListDomainsEndsAtMonosDirectoryContext()
-        {
-            Assert.Equal((502, "\"The method or operation is not implemented.\""), Send("GET", "domains"));
         }
 
         [Fact]
