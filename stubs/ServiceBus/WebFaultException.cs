@@ -1,3 +1,5 @@
+// Stand-in for what Mono's WCF lacks: WebFaultException<T>, and a WebHttpBehavior that answers
+// faults with their status.
 using System;
 using System.Net;
 using System.Runtime.Serialization.Json;
