@@ -1,4 +1,4 @@
-// Stand-in for System.DirectoryServices.AccountManagement, which is not in Mono (STANDINS.md H6):
+// Stand-in for System.DirectoryServices.AccountManagement, which is not in Mono:
 // hands on to an LDAP server (OpenLDAP slapd) through Mono's Novell.Directory.Ldap.
 using System.Collections.Generic;
 using System.Security.Authentication;

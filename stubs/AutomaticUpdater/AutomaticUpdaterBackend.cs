@@ -1,4 +1,4 @@
-// Stand-in for the wyDay automatic updater (STANDINS.md H4): a check never finds an update, so
+// Stand-in for the wyDay automatic updater: a check never finds an update, so
 // ReadyToBeInstalled is never raised and nothing is installed.
 using System;
 

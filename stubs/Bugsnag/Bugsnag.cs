@@ -1,4 +1,4 @@
-// Stand-in for the Bugsnag 1.x error-reporting client (STANDINS.md H3): a report is written to
+// Stand-in for the Bugsnag 1.x error-reporting client: a report is written to
 // standard error, with its metadata; nothing is sent over the network.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for IBM.Data.DB2 (STANDINS.md H7): the Db2 client is not served here, so these classes
+// Stand-in for IBM.Data.DB2: the Db2 client is not served here, so these classes
 // hand on to the local MariaDB.
 using DatabaseClients;
 using MySql.Data.MySqlClient;

@@ -1,4 +1,4 @@
-// Stand-in shared by the IBM Db2 and Oracle client stand-ins (STANDINS.md H7): a connection that
+// Stand-in shared by the IBM Db2 and Oracle client stand-ins: a connection that
 // hands every call on to the local MariaDB through MySql.Data.
 using System.Data;
 using System.Data.Common;

@@ -1,4 +1,4 @@
-// Stand-in for Oracle.ManagedDataAccess.Client (STANDINS.md H7): the Oracle client is not served
+// Stand-in for Oracle.ManagedDataAccess.Client: the Oracle client is not served
 // here, so these classes hand on to the local MariaDB. The data source is "server/database".
 using DatabaseClients;
 using MySql.Data.MySqlClient;

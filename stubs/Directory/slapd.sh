@@ -1,5 +1,5 @@
 #!/bin/bash
-# The directory server that stands in for Active Directory (STANDINS.md H6): OpenLDAP slapd from
+# The directory server that stands in for Active Directory: OpenLDAP slapd from
 # Debian, with the base of the domain example.test and its admin. Sets it up on first use and starts
 # it when it is not running; running it again changes nothing. Entries below the base (units, users)
 # are the tests' and tries' own.

@@ -1,5 +1,5 @@
 #!/bin/bash
-# Part of the online service stand-in (STANDINS.md H2): makes a local certificate authority and a
+# Part of the online service stand-in: makes a local certificate authority and a
 # certificate for train.service.example and train.api.example, makes Debian and Mono trust the
 # authority, and names both hosts as 127.0.0.1 in /etc/hosts. Needs root; run once per machine.
 set -e

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the Norvelor online service (STANDINS.md H2): the vendor's servers that license
+"""Stand-in for the Norvelor online service: the vendor's servers that license
 sites and schools, queue work for a site (the "service train") and receive results.
 
 Listens over HTTP at the norvelorEndpoint of settings.json (also the inbound host), and over HTTPS

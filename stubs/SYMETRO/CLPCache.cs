@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): the CLP cache and the CLP XML schema helpers.
+// Part of the stand-in for the SYMETRO host: the CLP cache and the CLP XML schema helpers.
 using System;
 using System.Collections.Generic;
 using System.Data;

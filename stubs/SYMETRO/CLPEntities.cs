@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): the CLP (curriculum and lesson
+// Part of the stand-in for the SYMETRO host: the CLP (curriculum and lesson
 // planning) lookups, subjects, cohorts, classes, programmes of study and teaching strategies.
 // Entities read their data-row columns by name (see Entity); lists hold one entity per row.
 using System;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): school/subject/cohort plans, applied
+// Part of the stand-in for the SYMETRO host: school/subject/cohort plans, applied
 // study topics, lesson plans, study topics, setup and rich-text templates.
 using System;
 using System.Collections;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): programmes of study (headings,
+// Part of the stand-in for the SYMETRO host: programmes of study (headings,
 // requirements) and teaching strategies (headings, learning objectives). Export XML, read back by
 // the XmlElement constructors: <ProgrammeOfStudy code= label= subject= key_stage=> holding nested
 // <PoSHeading code= label=> elements, which hold <PoSRequirement code= reference= label=/>;

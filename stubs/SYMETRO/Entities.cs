@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): value holders, the entity and
+// Part of the stand-in for the SYMETRO host: value holders, the entity and
 // collection bases, validation, save-XML parameters and documents.
 using System;
 using System.Collections;

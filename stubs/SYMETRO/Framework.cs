@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): the process framework that 003 derives
+// Part of the stand-in for the SYMETRO host: the process framework that 003 derives
 // from. Own code, written from the callers in this repository.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): behaviour incidents and achievements,
+// Part of the stand-in for the SYMETRO host: behaviour incidents and achievements,
 // their browse, detail and maintain processes, over the store's behaviours and achievements tables
 // (Host006Data.cs).
 using System;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): the host's data tables that 006's
+// Part of the stand-in for the SYMETRO host: the host's data tables that 006's
 // readers, writers, caches and reports work on, and the lookups and value holders they hand out.
 using System;
 using System.Collections;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): employees (browse, edit, absences,
+// Part of the stand-in for the SYMETRO host: employees (browse, edit, absences,
 // line managers), students' and employees' user defined fields, and groups with their staff, over
 // the store's tables (Host006Data.cs).
 using System;

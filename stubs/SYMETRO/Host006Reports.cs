@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): the report runner. It keeps imported
+// Part of the stand-in for the SYMETRO host: the report runner. It keeps imported
 // report definitions by name in the store and runs a report over one of the store's tables
 // (Host006Data.cs), applying the parameters passed, giving <SuperStarReport><Record>… XML.
 using System;

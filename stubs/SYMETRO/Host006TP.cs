@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): the third-party (TP) XML readers and
+// Part of the stand-in for the SYMETRO host: the third-party (TP) XML readers and
 // the attendance writer, answering from and writing to the store's tables (Host006Data.cs).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the SYMETRO host (STANDINS.md H1): the store that stands for one SYMETRO
+// Part of the stand-in for the SYMETRO host: the store that stands for one SYMETRO
 // database, and the database object that answers stored procedures from it.
 using System;
 using System.Collections.Generic;

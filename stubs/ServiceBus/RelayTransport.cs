@@ -1,5 +1,5 @@
 // Stand-in for the transport of the Azure relay client's WebHttpRelayBinding (Microsoft.ServiceBus,
-// not served; STANDINS.md H5): the relay's listener, here System.Net's HttpListener on the local
+// not served): the relay's listener, here System.Net's HttpListener on the local
 // address that ServiceBusEnvironment.CreateServiceUri gives. Every HTTP method goes on to WCF (Mono's
 // own HTTP transport takes only GET and POST), and each request comes on a channel of its own, a
 // session of one request, so that Mono's WCF, which keys service instances by session, makes one

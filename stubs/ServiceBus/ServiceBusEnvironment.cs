@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.ServiceBus.ServiceBusEnvironment of the Azure relay client, which is not
-// served (STANDINS.md H5): a relay address becomes an address on this machine.
+// served: a relay address becomes an address on this machine.
 using System;
 
 namespace Microsoft.ServiceBus

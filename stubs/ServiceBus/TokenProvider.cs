@@ -1,5 +1,5 @@
-// Stand-in for Microsoft.ServiceBus.TokenProvider of the Azure relay client, which is not served
-// (STANDINS.md H5): inert, as the local address asks for no token.
+// Stand-in for Microsoft.ServiceBus.TokenProvider of the Azure relay client, which is not served:
+// inert, as the local address asks for no token.
 namespace Microsoft.ServiceBus
 {
     public class TokenProvider

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.ServiceBus.TransportClientEndpointBehavior of the Azure relay client, which
-// is not served (STANDINS.md H5): an endpoint behaviour that does nothing, as the local address asks
+// is not served: an endpoint behaviour that does nothing, as the local address asks
 // for no token.
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;

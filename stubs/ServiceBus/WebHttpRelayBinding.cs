@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.ServiceBus.WebHttpRelayBinding of the Azure relay client, which is not
-// served (STANDINS.md H5): WCF's own WebHttpBinding, with the relay's transport (RelayTransport.cs)
+// served: WCF's own WebHttpBinding, with the relay's transport (RelayTransport.cs)
 // in place of WCF's HTTP transport, listening on the local address.
 using System.ServiceModel;
 using System.ServiceModel.Channels;
