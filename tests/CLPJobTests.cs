@@ -67,6 +67,7 @@ namespace Tests
             var browser = new CLPPoSRequirementBrowser();
             Assert.Equal("P1,P2", Codes(browser.Browse("", null, null), p => p.Code));
             Assert.Equal("P1", Codes(browser.Browse("maths*", null, null), p => p.Code));
+            Assert.Equal("", Codes(browser.Browse("maths (*", null, null), p => p.Code));   // punctuation is plain text
             string refused = null;
             browser.PoSRequirementDeleteException = e => refused = e.Message;
             var heading = (CLPPoSHeading)Host.PoSHeadings.ItemByCode("H1");
@@ -113,6 +114,7 @@ namespace Tests
             LogIn();
             var browser = new CLPLearningObjectiveBrowser();
             Assert.Equal("TS1,TS2", Codes(browser.Browse("", null, null), t => t.Code));
+            Assert.Equal("", Codes(browser.Browse("num (*", null, null), t => t.Code));   // punctuation is plain text
             Assert.Equal("TS2", Codes(browser.Browse("", null, Host.FindNCYearByCode("Y8")), t => t.Code));
             string refused = null;
             browser.LearningObjectiveDeleteException = e => refused = e.Message;

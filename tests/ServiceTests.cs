@@ -125,7 +125,10 @@ namespace Tests
             Accept("<message>" + Symetro + "<report_id>B1</report_id><reporting_method>batch_reporting_engine</reporting_method><type>batch</type><reports>"
                 + "<report><name>NORVELOR_VERIFY_ACHIEVEMENTS_V1</name><tag>ach</tag><file_name>NORVELOR_VERIFY_ACHIEVEMENTS_V1.RptDef</file_name><parameters></parameters></report>"
                 + "<report><name>NORVELOR_VERIFY_BEHAVIOURS_V1</name><tag></tag><file_name>NORVELOR_VERIFY_BEHAVIOURS_V1.RptDef</file_name><parameters></parameters></report>"
+                + "<report><name>NORVELOR_VERIFY_BEHAVIOURS_V1</name><tag>none</tag><file_name>NORVELOR_VERIFY_BEHAVIOURS_V1.RptDef</file_name><parameters>"   // no records
+                + "&lt;ReportParameters&gt;&lt;Parameter&gt;&lt;PromptText&gt;idgreaterthan&lt;/PromptText&gt;&lt;Values&gt;&lt;Integer&gt;99&lt;/Integer&gt;&lt;/Values&gt;&lt;/Parameter&gt;&lt;/ReportParameters&gt;</parameters></report>"
                 + "</reports>" + Xslt + "</message>");
+            Assert.DoesNotContain(Posts(), p => p.path == "/symetro/accept/B1" && (string) p.form["status"] == "error");
             var report = new XmlDocument { InnerXml = Report() };
             Assert.Equal(2, report.SelectNodes("/out/response/ach/Record").Count);
             Assert.Equal(2, report.SelectNodes("/out/response/NORVELOR_VERIFY_BEHAVIOURS_V1/Record").Count);
@@ -181,6 +184,7 @@ namespace Tests
             var heartbeat = new XmlDocument { InnerXml = (string) Posts().First(p => p.path == "/symetro/heartbeat").form["payload"] };
             Assert.Equal(Site, heartbeat.SelectSingleNode("/heartbeat/site_id").InnerText);
             Assert.Equal("K1,K2", string.Join(",", heartbeat.SelectNodes("//school/licence_key").Cast<XmlNode>().Select(n => n.InnerText)));
+            Assert.Equal(2, new Database().getSchoolsCount());   // on a fresh instance too
             Assert.Equal("accepted", Status("H1"));
             Assert.Contains("<Code>LAB</Code>", Report());
         }

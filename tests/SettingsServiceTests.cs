@@ -42,9 +42,8 @@ namespace Tests
         [Fact]
         public void SetAdEnabledSettingStoresTimeOrEmpty()
         {
-            TestData.SetSetting("ad_enabled_at", "");
             var settings = new SettingsService();
-            settings.SetAdEnabledSetting(true);
+            settings.SetAdEnabledSetting(true);   // no row yet: it is added
             Assert.True(settings.AdSettingEnabled());
             settings.SetAdEnabledSetting(false);
             Assert.False(settings.AdSettingEnabled());

@@ -13,10 +13,10 @@ namespace ApplicationDatabaseLibrary
         }
         
         /// <summary>
-        /// Passing false leaves the connection owned by the context, so disposing the context also
+        /// Passing true leaves the connection owned by the context, so disposing the context also
         /// disposes the connection.
         /// </summary>
-        public NorvelorContext(DbConnection connection) : base(connection, false)
+        public NorvelorContext(DbConnection connection) : base(connection, true)
         {
         }
 

@@ -177,11 +177,11 @@ namespace SYMETRO.Processes
 			// Step 2 - do DB specific wildcard substitutes.
 
 			string description = "^" +
-								 label
-								 .Replace(Cache.WildcardAny, ".*")
-								 .Replace(Cache.WildcardSingle, ".")
-								 .Replace(Cache.CurrentDatabase.WildcardAny, ".*")
-								 .Replace(Cache.CurrentDatabase.WildcardSingle, ".") +
+								 Regex.Escape(label)
+								 .Replace(Regex.Escape(Cache.WildcardAny), ".*")
+								 .Replace(Regex.Escape(Cache.WildcardSingle), ".")
+								 .Replace(Regex.Escape(Cache.CurrentDatabase.WildcardAny), ".*")
+								 .Replace(Regex.Escape(Cache.CurrentDatabase.WildcardSingle), ".") +
 								 "$";
 
 			CLPTeachingStrategys clpTeachingStrategys = new CLPTeachingStrategys();

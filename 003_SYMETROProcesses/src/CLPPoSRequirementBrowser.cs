@@ -255,10 +255,9 @@ namespace SYMETRO.Processes
 
 			// Both the application and the database wildcard forms are turned into regex
 			// wildcards, and the pattern is anchored at both ends. For example, "Sci%" becomes
-			// "^Sci.*$". Other regex characters in the label are not escaped, so they act as regex
-			// syntax.
+			// "^Sci.*$". Other regex characters in the label are escaped, so they match themselves.
 			string	filter = "^" + 
-				label.Replace(SYMETRO.Entities.Cache.WildcardAny, ".*").Replace(SYMETRO.Entities.Cache.WildcardSingle, ".").Replace(SYMETRO.Entities.Cache.CurrentDatabase.WildcardAny, ".*").Replace(SYMETRO.Entities.Cache.CurrentDatabase.WildcardSingle, ".")
+				System.Text.RegularExpressions.Regex.Escape(label).Replace(System.Text.RegularExpressions.Regex.Escape(SYMETRO.Entities.Cache.WildcardAny), ".*").Replace(System.Text.RegularExpressions.Regex.Escape(SYMETRO.Entities.Cache.WildcardSingle), ".").Replace(System.Text.RegularExpressions.Regex.Escape(SYMETRO.Entities.Cache.CurrentDatabase.WildcardAny), ".*").Replace(System.Text.RegularExpressions.Regex.Escape(SYMETRO.Entities.Cache.CurrentDatabase.WildcardSingle), ".")
 				+ "$";
     
 			SYMETRO.Entities.CLPProgrammeOfStudys programmeOfStudyList = new SYMETRO.Entities.CLPProgrammeOfStudys();

@@ -25,6 +25,10 @@ namespace ApplicationDatabaseLibrary.Services
                 var settingsRepository = new SettingsRepository(norvelorContext);
 
                 var setting = settingsRepository.GetSettingByKey("ad_enabled_at");
+                if (setting == null)
+                {
+                    setting = norvelorContext.Settings.Add(new Setting { Type = "ad_enabled_at", CreatedAt = DateTime.Now });
+                }
                 // Enabling stores the current local time as text, and disabling stores an empty
                 // string, so only the presence of a value matters.
                 setting.Value = enabled ? DateTime.Now.ToString() : "";

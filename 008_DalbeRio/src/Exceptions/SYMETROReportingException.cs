@@ -14,6 +14,6 @@ namespace DalbeRio.Exceptions
         // A constructor is needed for serialization when an
         // exception propagates from a remoting server to the client. 
         protected SYMETROReportingException(System.Runtime.Serialization.SerializationInfo info,
-            System.Runtime.Serialization.StreamingContext context) { }
+            System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
     }
 }

@@ -17,7 +17,7 @@ namespace DalbeRio.Repositories
         /*
          * SQLite instance of database
          */
-        private ApplicationDatabaseLibrary.Database NorvelorDatabase { get; set; }
+        private ApplicationDatabaseLibrary.Database NorvelorDatabase { get; set; } = new ApplicationDatabaseLibrary.Database();
 
 
         /**
@@ -90,7 +90,8 @@ namespace DalbeRio.Repositories
             var db = ConnectToSqliteDatabase();
             var statement = db.CreateCommand();
             statement.CommandText = "SELECT * FROM schools";
-            return statement.ExecuteReader();
+            // Closing the reader closes its connection too.
+            return statement.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
         }
 
 
@@ -134,7 +135,7 @@ namespace DalbeRio.Repositories
             Dictionary<string, string> result = new Dictionary<string, string>();
             while (results.Read())
             {
-                result["server"] = results.GetString(results.GetOrdinal("server"));
+                result["server"] = results["server"] as string;
                 result["database"] = results.GetString(results.GetOrdinal("database"));
                 result["licence_key"] = results.GetString(results.GetOrdinal("licence_key"));
             }

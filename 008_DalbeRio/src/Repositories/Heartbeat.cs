@@ -110,6 +110,7 @@ namespace DalbeRio.Repositories
                 xmlWriter.Flush();
                 xmlWriter.Close();
             }
+            schools.Close();
 
             return Encoding.UTF8.GetString(outputMemStream.ToArray());
         }

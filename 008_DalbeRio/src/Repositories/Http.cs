@@ -91,10 +91,12 @@ namespace DalbeRio.Repositories
 
         public int GetCpuUsage()
         {
-            var cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total", "MyComputer");
-            cpuCounter.NextValue();
-            System.Threading.Thread.Sleep(1000);
-            return (int)cpuCounter.NextValue();
+            using (var cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total"))
+            {
+                cpuCounter.NextValue();
+                System.Threading.Thread.Sleep(1000);
+                return (int)cpuCounter.NextValue();
+            }
         }
 
         public class Response
@@ -302,7 +304,7 @@ namespace DalbeRio.Repositories
                 meta.AddToTab("payload", document.InnerXml != null ? true : false);
                 meta.AddToTab("identity", licenceKey != null ? true : false);
                 meta.AddToTab("report", reportName != null ? true : false);
-                meta.AddToTab("report", reportId != null ? true : false);
+                meta.AddToTab("report_id", reportId != null ? true : false);
                 Logging.catchExceptionWithMeta(e1, meta);
             }
         }
@@ -314,14 +316,17 @@ namespace DalbeRio.Repositories
             try
             {
                 HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
-                HttpWebResponse resp = req.GetResponse() as HttpWebResponse;
-                XmlDocument xml = new XmlDocument();
-                xml.Load(resp.GetResponseStream());
+                using (HttpWebResponse resp = req.GetResponse() as HttpWebResponse)
+                {
+                    XmlDocument xml = new XmlDocument();
+                    xml.Load(resp.GetResponseStream());
 
-                return xml;
+                    return xml;
+                }
             }
             catch (Exception e)
             {
+                Logging.catchException(e);
                 return null;
             }
         }

@@ -14,6 +14,7 @@ namespace DalbeRio.Repositories
 
                 ServiceController service = getServiceController();
 
+                Stop();
                 service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
 
                 service.Start();

@@ -21,6 +21,7 @@ namespace DalbeRio.Repositories
         static string stSite;
         static string stSiteKey;
         static bool stVerbose;
+        static readonly object sending = new object();
 
 
         public void boot(string site, string siteKey,bool verbose)
@@ -37,6 +38,8 @@ namespace DalbeRio.Repositories
 
             poll();
 
+            // A restart boots the train again; the timer of the earlier boot stops polling.
+            aTimer?.Dispose();
             aTimer = new System.Timers.Timer(30000);
             aTimer.Elapsed += poll;
             aTimer.Enabled = true;
@@ -109,12 +112,24 @@ namespace DalbeRio.Repositories
       
         public void poll(Object source, ElapsedEventArgs e)
         {          
-            send();
+            poll();
         }
 
         public void poll()
         {
-            send();
+            // One send at a time: a tick that comes while a send is still running is skipped.
+            if (!System.Threading.Monitor.TryEnter(sending))
+            {
+                return;
+            }
+            try
+            {
+                send();
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(sending);
+            }
         }
     }
 }

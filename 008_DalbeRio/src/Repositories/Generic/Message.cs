@@ -73,8 +73,8 @@ namespace DalbeRio.Repositories.Generic
             }
             catch (Exception e)
             {
-                Http.sendJsonReport(JsonConvert.SerializeObject(new Dictionary<string, string> { { "error", e.ToString() } }).ToString(), return_doc.InnerText, licenceKey, report_id.InnerText, getInboundHost(xmlMessage), is_writeback);
-                Http.statusUpdate("error", report_id.InnerText, e.ToString());
+                Http.sendJsonReport(JsonConvert.SerializeObject(new Dictionary<string, string> { { "error", e.ToString() } }).ToString(), return_doc?.InnerText, licenceKey, report_id?.InnerText, getInboundHost(xmlMessage), is_writeback);
+                Http.statusUpdate("error", report_id?.InnerText, e.ToString());
                 Logging.catchException(e);
 
                 return "";

@@ -115,7 +115,7 @@ namespace DalbeRio.Repositories.Symetro
                             XmlNode child = appendableDoc.CreateNode("element", name, "");
                             XmlElement root = appendableDoc.DocumentElement;
                             parent.AppendChild(child);
-                            Console.WriteLine("current=tag==" + runReport[0].Name);
+                            Console.WriteLine("current=tag==" + runReport[0]?.Name);
                             foreach (XmlNode xe in runReport)
                             {
                                 child.AppendChild(appendableDoc.ImportNode(xe, true));
@@ -125,7 +125,7 @@ namespace DalbeRio.Repositories.Symetro
                             XmlNode child = appendableDoc.CreateNode("element", tag, "");
                             XmlElement root = appendableDoc.DocumentElement;
                             parent.AppendChild(child);
-                            Console.WriteLine("current=tag==" + runReport[0].Name);
+                            Console.WriteLine("current=tag==" + runReport[0]?.Name);
                             foreach (XmlNode xe in runReport)
                             {
                                 child.AppendChild(appendableDoc.ImportNode(xe, true));
@@ -147,7 +147,7 @@ namespace DalbeRio.Repositories.Symetro
                             XmlNode child = appendableDoc.CreateNode("element", name, "");
                             XmlElement root = appendableDoc.DocumentElement;
                             parent.AppendChild(child);
-                            Console.WriteLine("current=tag==" + runReport[0].Name);
+                            Console.WriteLine("current=tag==" + runReport[0]?.Name);
                             foreach (XmlNode xe in runReport)
                             {
                                 child.AppendChild(appendableDoc.ImportNode(xe, true));
@@ -158,7 +158,7 @@ namespace DalbeRio.Repositories.Symetro
                             XmlNode child = appendableDoc.CreateNode("element", tag, "");
                             XmlElement root = appendableDoc.DocumentElement;
                             parent.AppendChild(child);
-                            Console.WriteLine("current=tag==" + runReport[0].Name);
+                            Console.WriteLine("current=tag==" + runReport[0]?.Name);
                             foreach (XmlNode xe in runReport)
                             {
                                 child.AppendChild(appendableDoc.ImportNode(xe, true));
