@@ -18,7 +18,7 @@ namespace Tests
         public BelmeBexTests()
         {
             TestData.ResetDatabase();
-            TestData.Sql("INSERT INTO schools (id, licence_key, server, database, name, la_code, establishment_number, phase_of_education) VALUES ('S1', 'K', 'srv', 'school', 'School', '1', '2', 'Secondary');");
+            TestData.Sql("INSERT INTO schools (id, licence_key, server, database, name, la_code, establishment_number, phase_of_education) VALUES ('S1', 'K', NULL, 'school', 'School', '1', '2', 'Secondary');");
             TestData.SetSetting("verify_behaviour_writebacks", "0");
             TestData.SetSetting("verify_attendance_writebacks", "0");
             store = PutStore();
@@ -66,7 +66,7 @@ namespace Tests
         }
 
         internal const string Behaviour = "<behaviour><employee_id>2</employee_id><type>1</type><status>1</status><location>2</location><date>2024-11-05T10:00:00</date><comment>W-77 shouting</comment>"
-            + "<time>1</time><activity_type></activity_type><bullying_type></bullying_type><event_instance_id>502</event_instance_id><class_id>12</class_id><students>"
+            + "<time>1</time><activity_type></activity_type><event_instance_id>502</event_instance_id><class_id>12</class_id><students>"
             + "<student><student_id>102</student_id><points>4</points><role>1</role><outcome>2</outcome><outcome_date>2024-11-06</outcome_date></student>"
             + "<student><student_id>101</student_id><points>1</points><role>2</role></student></students></behaviour>";
         const string Achievement = "<behaviour><employee_id>1</employee_id><type>2</type><date>2024-11-07</date><comment>A-88 science fair</comment><activity_type>1</activity_type>"
@@ -80,7 +80,7 @@ namespace Tests
         [InlineData("attendance.lesson", "<LessonAttendances><LessonAttendance><StudentID>102</StudentID><EventInstanceID>501</EventInstanceID><AttendanceMark>N</AttendanceMark></LessonAttendance></LessonAttendances>",
             "attendance.lesson.read", Autumn, "concat(count(//LessonAttendanceExtended), //LessonAttendanceExtended[StudentID=102]/AttendanceMark)", "3N")]
         // Writes no read type shows: checked in the store file.
-        [InlineData("attendance.session", "<SessionAttendances><SessionAttendance><StudentID>102</StudentID><Date>2024-10-01</Date><Session>PM</Session><AttendanceMark>N</AttendanceMark></SessionAttendance></SessionAttendances>",
+        [InlineData("attendance.session", "<SessionAttendances><SessionAttendance><StudentID>102</StudentID><Date>2024-10-01</Date><Session>PM</Session><AttendanceMark>N</AttendanceMark><Comments>Bus &amp; rain</Comments></SessionAttendance></SessionAttendances>",
             null, null, "//table[@name='session_attendances']/row[@StudentID=102 and @Session='PM']/@AttendanceMark", "N")]
         [InlineData("employee_absence", "<employee_absence><employee_id>2</employee_id><absence_type>1</absence_type><illness_category>2</illness_category><start_date>2024-11-11</start_date><notes>Wrist</notes></employee_absence>",
             null, null, "concat(//table[@name='employee_absences']/row[@id=3]/@notes, //row[@id=3]/@illness_category_id)", "Wrist2")]
@@ -128,6 +128,8 @@ namespace Tests
             Assert.True(verifier.CanSaveWriteback("R9"));
             verifier.MarkWritebackAsSuccessful("R9");
             new AttendanceWritebackLogger(new Proxy()).MarkWritebackAsSuccessful("S1", new XmlDocument { InnerXml = "<message/>" });
+            Assert.True(new WritebackVerifier().CanSaveWriteback("R9"));   // the constructors without a proxy too
+            new AttendanceWritebackLogger().MarkWritebackAsSuccessful("S1", new XmlDocument { InnerXml = "<message/>" });
         }
 
         [Fact]

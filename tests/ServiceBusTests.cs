@@ -45,7 +45,7 @@ givenName: Ada
 sn: Lovelace
 uid: ada
 mail: ada@example.test
-description: ada@example.test
+displayName: ada@example.test
 
 dn: cn=No Logon,ou=people,{Base}
 objectClass: inetOrgPerson
@@ -88,11 +88,11 @@ uid: nologon
         [Fact]
         public void CreateUserWithAPasswordThenAgainIsRefused()
         {
-            string grace = "{\"FirstName\":\"Grace\",\"LastName\":\"Hopper\",\"LogonName\":\"grace@example.test\",\"AccountName\":\"grace\",\"Password\":\"cobol\"}";
+            string grace = "{\"FirstName\":\"Grace\",\"LastName\":\"Hopper\",\"LogonName\":\"grace@example.test\",\"AccountName\":\"grace\",\"Email\":\"grace@navy.test\",\"Description\":\"Admiral\",\"Password\":\"cobol\"}";
             var (status, body) = Send("POST", "users", grace);
             Assert.Equal(200, status);
             User created = Read<User>(body);
-            Assert.Equal(("Grace", "Hopper", "grace", true), (created.FirstName, created.LastName, created.AccountName, created.PasswordSet));
+            Assert.Equal(("Grace", "Hopper", "grace", "grace@navy.test", true), (created.FirstName, created.LastName, created.AccountName, created.Email, created.PasswordSet));
             Assert.NotNull(created.Guid);
             Assert.Contains("cn=Grace Hopper," + Base, Shell($"ldapwhoami -x -H {Ldap} -D 'cn=Grace Hopper,{Base}' -w cobol", null));
             Assert.Equal(2, Read<List<User>>(Send("GET", "users").body).Count);
@@ -107,6 +107,7 @@ uid: nologon
             Assert.Equal(200, status);
             Assert.Equal(("Augusta", "Lovelace", "ada@example.test", "ada"), Names(Read<User>(body)));
             Assert.Equal(("Augusta", "Lovelace", "ada@example.test", "ada"), Names(Read<User>(Send("GET", "users/ada").body)));
+            Assert.Equal(200, Send("PATCH", "users/nobody", "{\"FirstName\":\"Augusta\"}").status);   // no such user: null
         }
 
         [Fact]

@@ -24,8 +24,10 @@ namespace ActiveDirectoryLibrary
         /// </summary>
         public bool ConnectionValid()
         {
-            PrincipalContext principalContext = GetPrincipalContext();
-            return principalContext.ValidateCredentials(Username, Password);
+            using (PrincipalContext principalContext = GetPrincipalContext())
+            {
+                return principalContext.ValidateCredentials(Username, Password);
+            }
 
         }
 

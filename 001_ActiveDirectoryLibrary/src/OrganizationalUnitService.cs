@@ -27,19 +27,22 @@ namespace ActiveDirectoryLibrary
 
         public List<OrganizationalUnit> GetAllOrganizationalUnits()
         {
-            DirectorySearcher searcher = new DirectorySearcher(DirectoryEntry)
-            {
-                Filter = "(objectCategory=organizationalUnit)"
-            };
-            SearchResultCollection resultCollection = searcher.FindAll();
-
             List<OrganizationalUnit> organizationalUnits = new List<OrganizationalUnit>();
 
-            foreach (SearchResult result in resultCollection)
+            using (DirectorySearcher searcher = new DirectorySearcher(DirectoryEntry)
             {
-                DirectoryEntry entry = result.GetDirectoryEntry();
-                OrganizationalUnit organizationalUnit = OrganizationalUnitTransformer.ReverseTransform(entry);
-                organizationalUnits.Add(organizationalUnit);
+                Filter = "(objectCategory=organizationalUnit)"
+            })
+            using (SearchResultCollection resultCollection = searcher.FindAll())
+            {
+                foreach (SearchResult result in resultCollection)
+                {
+                    using (DirectoryEntry entry = result.GetDirectoryEntry())
+                    {
+                        OrganizationalUnit organizationalUnit = OrganizationalUnitTransformer.ReverseTransform(entry);
+                        organizationalUnits.Add(organizationalUnit);
+                    }
+                }
             }
 
             return organizationalUnits;

@@ -145,6 +145,10 @@ namespace ActiveDirectoryLibrary
         public User UpdateUser(string userId, User user)
         {
             UserPrincipal existingUserPrincipal = UserPrincipal.FindByIdentity(PrincipalContext, userId);
+            if (existingUserPrincipal == null)
+            {
+                return null;
+            }
             UserPrincipal updatedUserPrincipal = UserTransformer.Transform(existingUserPrincipal, user);
             // Only fields set to non-null in user are changed; the others keep their stored
             // values.

@@ -106,14 +106,13 @@ namespace SYMETROInterface
         public static bool writeSessionAttendance(String xml)
         {
             TPAttendanceWrite super = new TPAttendanceWrite();
-            // Entities left in the text are decoded before the string reaches the writer.
-            return super.WriteSessionAttendances(WebUtility.HtmlDecode(xml));
+            return super.WriteSessionAttendances(xml);
         }
 
         public static bool writeLessonAttendance(String xml)
         {
             TPAttendanceWrite super = new TPAttendanceWrite();
-            return super.WriteLessonAttendances(WebUtility.HtmlDecode(xml));
+            return super.WriteLessonAttendances(xml);
         }
 
     }

@@ -18,13 +18,13 @@ namespace SYMETROInterface
             : this()
         {
             NorvelorProxy = norvelorProxy;
-            SettingsService = new SettingsService();
         }
 
         private string BaseUrl = "https://train.api.example/v1.0";
 
         public AttendanceWritebackLogger()
         {
+            SettingsService = new SettingsService();
         }
 
         [Conditional("DEBUG")]

@@ -285,7 +285,7 @@ namespace SYMETROInterface
 
         private static int getOptionalIntValueFromDocument(XmlDocument doc, string identity)
         {
-            var temp = doc.SelectSingleNode("/behaviour/" + identity).InnerText;
+            var temp = doc.SelectSingleNode("/behaviour/" + identity)?.InnerText ?? "";
             if (temp == "")
             {
                 return -1;
@@ -551,6 +551,12 @@ namespace SYMETROInterface
                     return false;
                 }
 
+                // Student links that failed validation above stop the save too.
+                if (Errors.Count > 0)
+                {
+                    return false;
+                }
+
                 details.SaveBehaviouralDetails();
             }
             catch (Exception e)
@@ -754,6 +760,12 @@ namespace SYMETROInterface
                     {
                         Errors.Add("Invalid Behaviour: " + error.Message);
                     }
+                    return false;
+                }
+
+                // Student links that failed validation above stop the save too.
+                if (Errors.Count > 0)
+                {
                     return false;
                 }
 

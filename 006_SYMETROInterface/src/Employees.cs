@@ -172,8 +172,8 @@ namespace SYMETROInterface
                 employeeData["teacher_number"] = employee.TeacherNumber;
 
                 // Numbers longer than 3 characters without a slash get one after the second
-                // character, e.g. "1234567" becomes "12/34567"; a null teacher number throws here.
-                if (employeeData["teacher_number"].Length > 3 && !employeeData["teacher_number"].Contains("/"))
+                // character, e.g. "1234567" becomes "12/34567"; a null teacher number is left as it is.
+                if (employeeData["teacher_number"]?.Length > 3 && !employeeData["teacher_number"].Contains("/"))
                 {
                     employeeData["teacher_number"] = employee.TeacherNumber.Insert(2, "/");
                 }

@@ -55,6 +55,7 @@ namespace SYMETROInterface
                 xmlWriter.WriteStartElement("lookups");
 
                 /* Behaviour Types */
+                bool entryOpen = false;
                 try
                 {
                     xmlWriter.WriteStartElement("behaviour_types");
@@ -64,6 +65,7 @@ namespace SYMETROInterface
                     foreach (NegBehaviourType typ in SYMETRO.Entities.StudentCache.NegBehaviourTypes)
                     {
                         xmlWriter.WriteStartElement("behaviour_type");
+                        entryOpen = true;
                         xmlWriter.WriteElementString("code", typ.Code);
                         xmlWriter.WriteElementString("description", typ.Description);
                         xmlWriter.WriteElementString("external_code", typ.ExternalCode);
@@ -80,11 +82,17 @@ namespace SYMETROInterface
                         xmlWriter.WriteElementString("bullying_type", typ.IsBullyingTypeAttribute.Value ? "true" : "false");
 
                         xmlWriter.WriteEndElement();
+                        entryOpen = false;
                     }
                     xmlWriter.WriteEndElement();
                 }
                 catch (Exception)
                 {
+                    // An entry that failed partway is closed with its list, so the lists after it
+                    // stay beside it.
+                    if (entryOpen) xmlWriter.WriteEndElement();
+                    xmlWriter.WriteEndElement();
+                    entryOpen = false;
                 }
 
                 /* Achievement Types */
@@ -96,6 +104,7 @@ namespace SYMETROInterface
                     foreach (PosBehaviourType typ in SYMETRO.Entities.StudentCache.PosBehaviourTypes)
                     {
                         xmlWriter.WriteStartElement("achievement_type");
+                        entryOpen = true;
                         xmlWriter.WriteElementString("code", typ.Code);
                         xmlWriter.WriteElementString("description", typ.Description);
                         xmlWriter.WriteElementString("external_code", typ.ExternalCode);
@@ -106,11 +115,16 @@ namespace SYMETROInterface
                         xmlWriter.WriteElementString("points", typ.PointsAttribute.Value.ToString());
 
                         xmlWriter.WriteEndElement();
+                        entryOpen = false;
                     }
                     xmlWriter.WriteEndElement();
                 }
                 catch (Exception)
                 {
+                    // An entry that failed partway is closed with its list, so the lists after it
+                    // stay beside it.
+                    if (entryOpen) xmlWriter.WriteEndElement();
+                    xmlWriter.WriteEndElement();
                 }
 
                 /* Bullying Modes */

@@ -29,7 +29,7 @@ namespace SYMETROInterface
 
                 try
                 {
-                    StringBuilder temp = new StringBuilder();
+                    StringBuilder temp = new StringBuilder(255);
                     // Depends on SYMETRODirectory. When that is empty, the path is just
                     // "CONNECT.INI".
                     string fileName = Path.Combine(SYMETRODirectory, "CONNECT.INI");
@@ -64,7 +64,7 @@ namespace SYMETROInterface
 
                 try
                 {
-                    StringBuilder temp = new StringBuilder();
+                    StringBuilder temp = new StringBuilder(255);
                     // Same file and fallback rules as SYMETROServer, reading DatabaseName instead of
                     // ServerName.
                     string fileName = Path.Combine(SYMETRODirectory, "CONNECT.INI");
@@ -97,7 +97,7 @@ namespace SYMETROInterface
 
                 try
                 {
-                    StringBuilder temp = new StringBuilder();
+                    StringBuilder temp = new StringBuilder(255);
                     // SYMETRO.INI is read from the Windows folder. Its Setup section also supplies
                     // SYMETRODirectory.
                     string fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "SYMETRO.INI");
@@ -130,7 +130,7 @@ namespace SYMETROInterface
 
                 try
                 {
-                    StringBuilder temp = new StringBuilder();
+                    StringBuilder temp = new StringBuilder(255);
                     // Same lookup as SYMETRODotNetDirectory with a different key. SYMETROServer and
                     // SYMETRODatabase build their paths on this value.
                     string fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "SYMETRO.INI");

@@ -38,7 +38,8 @@ namespace SYMETROInterface
                 {
                     // Any failure for one student, including a bad ID or a field without an
                     // attribute, drops only that student's remaining fields; an element already
-                    // opened is still closed by the writer.
+                    // opened is closed in the catch.
+                    bool udfOpen = false;
                     try
                     {
                         //Load the students fields
@@ -46,6 +47,7 @@ namespace SYMETROInterface
                         foreach (UDFValue udfs in eStudent.Student.UDFValues)
                         {
                             writer.WriteStartElement("udf");
+                            udfOpen = true;
 
                             writer.WriteElementString("stud", s.ToString());
                             writer.WriteElementString("desc", udfs.FieldAttribute.Value.Description);
@@ -54,10 +56,13 @@ namespace SYMETROInterface
                             writer.WriteElementString("code", udfs.FieldAttribute.Value.Code);
                             writer.WriteElementString("id", udfs.FieldAttribute.Value.ID.ToString());
                             writer.WriteEndElement();
+                            udfOpen = false;
                         }
                     }
                     catch (Exception)
-                    { }
+                    {
+                        if (udfOpen) writer.WriteEndElement();
+                    }
                 }
 
                 writer.WriteEndElement();

@@ -39,7 +39,8 @@ namespace SYMETROInterface
                 foreach (string strEmployee in Employees)
                 {
                     // An ID that fails to parse or load is skipped silently; if it fails partway,
-                    // udf elements already written for it remain.
+                    // udf elements already written for it remain, and one left open is closed.
+                    bool udfOpen = false;
                     try
                     {
                         // One EditEmployee is reused for every ID, so each Load replaces the
@@ -49,6 +50,7 @@ namespace SYMETROInterface
                         {
                             // prepare person data node
                             writer.WriteStartElement("udf");
+                            udfOpen = true;
                             writer.WriteElementString("empl", strEmployee);
                             writer.WriteElementString("desc", aUDF.FieldAttribute.Value.Description);
                             writer.WriteElementString("type", aUDF.FieldTypeCode.ToString());
@@ -56,10 +58,12 @@ namespace SYMETROInterface
                             writer.WriteElementString("code", aUDF.FieldAttribute.Value.Code);
                             writer.WriteElementString("id", aUDF.FieldAttribute.Value.ID.ToString());
                             writer.WriteEndElement();
+                            udfOpen = false;
                         }
                     }
                     catch (Exception)
                     {
+                        if (udfOpen) writer.WriteEndElement();
                     }
                 }
 

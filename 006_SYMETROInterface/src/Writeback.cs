@@ -22,7 +22,7 @@ namespace SYMETROInterface
         static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             MetadataPropertyHandling = MetadataPropertyHandling.Ignore,
-            DateParseHandling = DateParseHandling.DateTime,
+            DateParseHandling = DateParseHandling.None,
             NullValueHandling = NullValueHandling.Include,
             Converters =
             {

@@ -15,11 +15,11 @@ namespace SYMETROInterface
         public WritebackVerifier(IWebProxy norvelorProxy) : this()
         {
             this.NorvelorProxy = norvelorProxy;
-            SettingsService = new SettingsService();
         }
 
         public WritebackVerifier()
         {
+            SettingsService = new SettingsService();
         }
 
         private WebRequest PrepareRequest(string url)
@@ -51,13 +51,13 @@ namespace SYMETROInterface
 
             string webAddress = string.Format("{0}/writebacks/{1}", BaseUrl, norvelorId);
             var request = PrepareRequest(webAddress);
-            var response = (HttpWebResponse)request.GetResponse();
-            var reader = new StreamReader(response.GetResponseStream());
-            reader.ReadToEnd();
-            reader.Close();
-            response.Close();
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                reader.ReadToEnd();
 
-            return response.StatusCode == HttpStatusCode.Created;
+                return response.StatusCode == HttpStatusCode.Created;
+            }
         }
 
         public void MarkWritebackAsSuccessful(string norvelorId)

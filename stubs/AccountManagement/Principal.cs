@@ -13,7 +13,8 @@ namespace System.DirectoryServices.AccountManagement
     /// (the plain OpenLDAP schemas core, cosine and inetorgperson; no Active Directory schema):
     ///   Name              -> cn (the entry's RDN; changing it renames the entry)
     ///   SamAccountName    -> uid
-    ///   UserPrincipalName -> description (inetOrgPerson has no logon-name attribute; mail is EmailAddress)
+    ///   UserPrincipalName -> displayName (inetOrgPerson has no logon-name attribute; mail is EmailAddress)
+    ///   Description       -> description
     ///   GivenName         -> givenName
     ///   Surname           -> sn (inetOrgPerson requires it)
     ///   EmailAddress      -> mail
@@ -33,7 +34,8 @@ namespace System.DirectoryServices.AccountManagement
 
         public string Name { get => Get("cn"); set => Set("cn", value); }
         public string SamAccountName { get => Get("uid"); set => Set("uid", value); }
-        public string UserPrincipalName { get => Get("description"); set => Set("description", value); }
+        public string UserPrincipalName { get => Get("displayName"); set => Set("displayName", value); }
+        public string Description { get => Get("description"); set => Set("description", value); }
         public Guid? Guid => Get("entryUUID") is string id ? new Guid(id) : (Guid?) null;
 
         /// <summary>Adds a new entry, or writes the changed attributes of a found one; then reads it back.</summary>
@@ -130,7 +132,7 @@ namespace System.DirectoryServices.AccountManagement
 
         public string GivenName { get => Get("givenName"); set => Set("givenName", value); }
         public string Surname { get => Get("sn"); set => Set("sn", value); }
-        public string EmailAddress => Get("mail");
+        public string EmailAddress { get => Get("mail"); set => Set("mail", value); }
 
         /// <summary>Null on a new principal until set; an entry in the directory is enabled unless marked disabled.</summary>
         public bool? Enabled
@@ -145,12 +147,12 @@ namespace System.DirectoryServices.AccountManagement
             return true;
         });
 
-        /// <summary>The user whose entryUUID, uid, logon name (description) or cn is identityValue; null when none is.</summary>
+        /// <summary>The user whose entryUUID, uid, logon name (displayName) or cn is identityValue; null when none is.</summary>
         public static UserPrincipal FindByIdentity(PrincipalContext context, string identityValue)
         {
             string value = Escape(identityValue, false);
             string byGuid = System.Guid.TryParse(identityValue, out Guid guid) ? $"(entryUUID={guid})" : "";
-            return context.FindUsers($"(|{byGuid}(uid={value})(description={value})(cn={value}))").FirstOrDefault();
+            return context.FindUsers($"(|{byGuid}(uid={value})(displayName={value})(cn={value}))").FirstOrDefault();
         }
     }
 }

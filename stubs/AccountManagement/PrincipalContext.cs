@@ -11,9 +11,9 @@ namespace System.DirectoryServices.AccountManagement
     /// <summary>
     /// A server ("host" or "host:port", port 389 when none is given), the container the principals
     /// live under, and the account every operation binds as. An account name is a DN, or else a
-    /// name looked up (anonymously) under the container by uid, mail or description.
+    /// name looked up (anonymously) under the container by uid, mail or displayName.
     /// </summary>
-    public class PrincipalContext
+    public class PrincipalContext : IDisposable
     {
         internal readonly string Container;
         private readonly string host, userName, password;
@@ -43,6 +43,9 @@ namespace System.DirectoryServices.AccountManagement
                 return false;
             }
         }
+
+        /// <summary>Nothing to release: the connections below are shared by every context.</summary>
+        public void Dispose() { }
 
         /// <summary>Runs work on a connection bound as the context's account (anonymous when it has none).</summary>
         internal T With<T>(Func<LdapConnection, T> work) => Bound(userName, password, work);
@@ -99,7 +102,7 @@ namespace System.DirectoryServices.AccountManagement
             if (name.Contains("=")) return name;
             string value = Principal.Escape(name, false);
             LdapSearchResults results = unbound.Search(Container, LdapConnection.SCOPE_SUB,
-                $"(|(uid={value})(mail={value})(description={value}))", new[] { "1.1" }, false);
+                $"(|(uid={value})(mail={value})(displayName={value}))", new[] { "1.1" }, false);
             return results.hasMore() ? results.next().DN : null;
         }
     }

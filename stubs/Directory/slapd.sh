@@ -32,7 +32,7 @@ suffix "$BASE"
 rootdn "cn=admin,$BASE"
 rootpw $(slappasswd -s "$PASSWORD")
 directory $DIR/db
-index objectClass,uid,cn,mail,description,entryUUID eq
+index objectClass,uid,cn,mail,displayName,entryUUID eq
 access to attrs=userPassword by self write by anonymous auth by * none
 access to * by * read
 CONF

@@ -139,7 +139,7 @@ namespace SYMETRO.Entities
         public string EmployeePayrollNumber => R.S("payroll_number");
         public PersonAddresses Addresses => new PersonAddresses(ID);
         public bool Teacher => R.B("teacher");
-        public string TeacherNumber => R.S("teacher_number");
+        public string TeacherNumber => R.HasAttribute("teacher_number") ? R.S("teacher_number") : null;
         public CodeDescription TeacherCategory => CodeDescription.Of(R.S("teacher_category"));
         public CodeDescription TeacherStatus => CodeDescription.Of(R.S("teacher_status"));
         public DateTime EmploymentStartDate => R.D("start_date");

@@ -37,6 +37,16 @@ namespace ActiveDirectoryLibrary.Transformers
                 userPrincipal.UserPrincipalName = user.LogonName;
             }
 
+            if (user.Email != null)
+            {
+                userPrincipal.EmailAddress = user.Email;
+            }
+
+            if (user.Description != null)
+            {
+                userPrincipal.Description = user.Description;
+            }
+
             // The display name is only rebuilt when both parts are given, so updating one name
             // alone leaves it unchanged.
             if (user.FirstName != null && user.LastName != null)
