@@ -98,6 +98,8 @@ namespace Tests
             var single = RunOnMySql("SELECT 1 AS a UNION SELECT 2");
             Assert.Null(single.BatchQueryResults);
             Assert.Equal(new object[] { 1L, 2L }, single.SingleQueryResults.Select(r => Convert.ToInt64(r["a"])).Cast<object>());
+            single.RunQuery("SELECT 1 AS id, 2 AS id");   // the connection was closed; the first of two names is kept
+            Assert.Equal(1L, Convert.ToInt64(single.SingleQueryResults.Single()["id"]));
 
             var batch = RunOnMySql("SELECT 1 AS a FROM DUAL WHERE 1 = 0; SELECT 'x' AS b");
             Assert.Equal(2, batch.BatchQueryResults.Count);

@@ -20,7 +20,7 @@ namespace Tests
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             TestData.ResetDatabase();
-            TestData.Sql("INSERT INTO schools (id, licence_key, server, database, name, la_code, establishment_number, phase_of_education) VALUES ('S1', 'K1', 'srv', 'school', 'Hill', '100', '2000', 'Secondary'), ('S2', 'K2', '127.0.0.1', @p0, 'Vale', '100', '3000', 'Primary');", TestData.MySqlDatabase);
+            TestData.Sql("INSERT INTO schools (id, licence_key, server, database, name, la_code, establishment_number, phase_of_education) VALUES ('S1', 'K1', NULL, 'school', 'Hill', '100', '2000', 'Secondary'), ('S2', 'K2', '127.0.0.1', @p0, 'Vale', '100', '3000', 'Primary');", TestData.MySqlDatabase);
         }
 
         static T Control<T>(Form form, string name) where T : System.Windows.Forms.Control => (T) form.Controls.Find(name, true).Single();
@@ -63,7 +63,7 @@ namespace Tests
             using (var listing = Listing())
             {
                 var rows = Control<ListView>(listing, "schoolsListView").Items.Cast<ListViewItem>();
-                Assert.Equal(new[] { "S1 Hill srv", "S2 Vale 127.0.0.1" }, rows.Select(r => r.Text + " " + r.SubItems[1].Text + " " + r.SubItems[5].Text));
+                Assert.Equal(new[] { "S1 Hill ", "S2 Vale 127.0.0.1" }, rows.Select(r => r.Text + " " + r.SubItems[1].Text + " " + r.SubItems[5].Text));
             }
             Assert.Equal("false", new Database().getSetting("proxy_used"));
         }
@@ -108,16 +108,18 @@ namespace Tests
             TestData.SetSetting("site_licence_key", "SITEKEY");
             Directory.CreateDirectory(Path.Combine(Online, "mis"));
             File.WriteAllText(Path.Combine(Online, "mis", "K2"), "1");
+            File.WriteAllText(Path.Combine(Online, "mis", "K1"), "<");   // not XML: S1 stays, S2 still goes
             using (var listing = Listing())
             {
                 var list = Control<ListView>(listing, "schoolsListView");
                 Assert.Equal(new[] { "Please select schools from the list before deleting" }, Answering(() => Handler(listing, "deleteSchoolToolStripMenuItem_Click")));
-                list.Items[1].Selected = true;
-                Assert.Equal(new[] { "Are you sure you want to remove this school?" }, Answering(() => Handler(listing, "deleteSchoolToolStripMenuItem_Click"), DialogResult.Yes));
+                list.Items[0].Selected = list.Items[1].Selected = true;
+                Assert.Equal(new[] { "Are you sure you want to remove these schools?", "Failed to remove school" }, Answering(() => Handler(listing, "deleteSchoolToolStripMenuItem_Click"), DialogResult.Yes));
                 Assert.Equal(new[] { "S1" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
             }
             Assert.Equal("", new Database().getLicenceBySchoolId("S2"));
             Assert.Contains("/register/generic/revoke", File.ReadAllLines(Path.Combine(Online, "posts.log")).Last());
+            File.Delete(Path.Combine(Online, "mis", "K1"));
         }
 
         [Fact]

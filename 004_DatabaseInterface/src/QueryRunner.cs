@@ -23,14 +23,20 @@ namespace DatabaseInterface {
 
         /// <summary>
         /// Opens the connection itself, so a connection that is already open makes Open throw. The
-        /// connection and reader stay open once this returns.
+        /// reader, command and connection are closed once this returns.
         /// </summary>
         public void RunQuery(String query) {
             DbConnection.Open();
-            var command = DbConnection.CreateCommand();
-            command.CommandText = query;
-            var reader = command.ExecuteReader();
-            ProcessResults(reader);
+            try {
+                using (var command = DbConnection.CreateCommand()) {
+                    command.CommandText = query;
+                    using (var reader = command.ExecuteReader()) {
+                        ProcessResults(reader);
+                    }
+                }
+            } finally {
+                DbConnection.Close();
+            }
         }
 
         private void ProcessResults(DbDataReader dbDataReader) {
@@ -43,10 +49,10 @@ namespace DatabaseInterface {
                 while (dbDataReader.Read()) {
                     var values = new Object[dbDataReader.FieldCount];
                     dbDataReader.GetValues(values);
-                    // ToDictionary throws on duplicate keys, so a query returning two columns with
-                    // the same name (e.g. two "id" from a join) fails here.
+                    // Of two columns with the same name (e.g. two "id" from a join) the first is
+                    // kept.
                     var kvp = columnNames.Zip(values, (k, v) => new { Key = k, Value = sanitizeValue(v) })
-                    .ToDictionary(x => x.Key, x => x.Value);
+                    .GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.First().Value);
 
                     singleResult.Add(kvp);
                 }

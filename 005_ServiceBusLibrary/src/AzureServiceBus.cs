@@ -34,7 +34,7 @@ namespace ServiceBusLibrary
 
             string AdDomain = WebOperationContext.Current.IncomingRequest.Headers["MsAdDomain"] as string;
 
-            string[] AdDomainParts = AdDomain.Split('.').Select(domainComponent => "DC=" + domainComponent).ToArray();
+            string[] AdDomainParts = (AdDomain ?? "").Split('.').Select(domainComponent => "DC=" + domainComponent).ToArray();
 
             string DomainContext = String.Join(",", AdDomainParts);
 

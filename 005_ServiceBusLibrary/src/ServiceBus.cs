@@ -22,7 +22,7 @@ namespace ServiceBusLibrary
             TokenProvider = TokenProvider.CreateSharedAccessSignatureTokenProvider(KeyName, SharedAccessKey);
         }
 
-        public void Listen()
+        public ServiceHost Listen()
         {
             var Binding = new WebHttpRelayBinding();
 
@@ -34,6 +34,7 @@ namespace ServiceBusLibrary
             Endpoint.Behaviors.Add(new WebHttpBehavior());
 
             Host.Open();
+            return Host;
         }
     }
 }

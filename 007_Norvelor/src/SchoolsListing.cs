@@ -57,18 +57,19 @@ namespace Norvelor
             while (schools.Read())
             {
                 // GetString and GetDateTime throw on NULL or mistyped columns, so every listed
-                // column must hold a value for the load to finish.
+                // column but the nullable server must hold a value for the load to finish.
                 this.AddSchoolToList(
                     schools.GetString(schools.GetOrdinal("id")),
                     schools.GetString(schools.GetOrdinal("name")),
                     schools.GetString(schools.GetOrdinal("la_code")),
                     schools.GetString(schools.GetOrdinal("establishment_number")),
                     schools.GetString(schools.GetOrdinal("phase_of_education")),
-                    schools.GetString(schools.GetOrdinal("server")),
+                    schools["server"] as string,
                     schools.GetString(schools.GetOrdinal("database")),
                     schools.GetDateTime(schools.GetOrdinal("created_at"))
                 );
             }
+            schools.Close();
         }
 
         /// <summary>
@@ -165,25 +166,25 @@ namespace Norvelor
                     this.RegisterRepository.SiteLicence = siteLicenceKey;
                     this.RegisterRepository.SchoolLicence = schoolLicenceKey;
 
-                    DalbeRio.Repositories.Http.Response validateResponse = this.RegisterRepository.FetchSchoolMis();
-
-                    XmlDocument doc = new XmlDocument();
-                    doc.LoadXml(validateResponse.body());
-
-                    XmlNode misNode = doc.SelectSingleNode("/mis/generic");
-
-                    // The connection type must be set from the school's MIS reply before
-                    // RevokeSchool, because the repository is shared across all selected schools.
-                    // "1" selects generic, and any other text selects symetro.
-                    RegisterRepository.ConnectionType = (misNode.InnerText == "1") ? "generic" : "symetro";
-
                     try
                     {
+                        DalbeRio.Repositories.Http.Response validateResponse = this.RegisterRepository.FetchSchoolMis();
+
+                        XmlDocument doc = new XmlDocument();
+                        doc.LoadXml(validateResponse.body());
+
+                        XmlNode misNode = doc.SelectSingleNode("/mis/generic");
+
+                        // The connection type must be set from the school's MIS reply before
+                        // RevokeSchool, because the repository is shared across all selected schools.
+                        // "1" selects generic, and any other text selects symetro.
+                        RegisterRepository.ConnectionType = (misNode.InnerText == "1") ? "generic" : "symetro";
+
                         this.RegisterRepository.RevokeSchool();
 
-                        // The row and the database record are removed only after RevokeSchool
-                        // returns without throwing. On failure, both stay and the loop moves on to
-                        // the next selected school.
+                        // The row and the database record are removed only after the MIS reply is
+                        // read and RevokeSchool returns without throwing. On failure, both stay and
+                        // the loop moves on to the next selected school.
                         listViewItem.Remove();
                         databaseRepository.deleteSchool(schoolId);
                     }

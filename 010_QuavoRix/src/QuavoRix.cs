@@ -62,11 +62,12 @@ namespace QuavoRix
 
         private static void checkServiceStatus(object source, ElapsedEventArgs e)
         {
-            var controller = new ServiceController("Norvelor comms service");
-            if (controller.Status != ServiceControllerStatus.Running &&
-                    controller.Status != ServiceControllerStatus.StopPending &&
-                    controller.Status != ServiceControllerStatus.StartPending) {
-                restart();
+            using (var controller = new ServiceController("Norvelor comms service")) {
+                if (controller.Status != ServiceControllerStatus.Running &&
+                        controller.Status != ServiceControllerStatus.StopPending &&
+                        controller.Status != ServiceControllerStatus.StartPending) {
+                    restart();
+                }
             }
         }
 
@@ -84,6 +85,8 @@ namespace QuavoRix
                 controller.WaitForStatus(ServiceControllerStatus.Running, timeout);
             } catch(Exception ex) {
                 logException(ex);
+            } finally {
+                controller.Dispose();
             }
         }
 

@@ -166,10 +166,9 @@ namespace BelmeBex
                                 string errorsXml = "<errors/>";
                                 if (errors.Count > 0)
                                 {
-                                    // Error strings are inserted unescaped, so any markup
-                                    // characters in them make LoadXml throw and the command falls
-                                    // through to the general error handler instead.
-                                    IEnumerable<string> errorsWrapped = errors.Select(error => "<error>" + error + "</error>");
+                                    // Error strings are escaped, so markup characters in them stay
+                                    // text.
+                                    IEnumerable<string> errorsWrapped = errors.Select(error => "<error>" + SecurityElement.Escape(error) + "</error>");
                                     errorsXml = "<errors>" + string.Join("", errorsWrapped) + "</errors>";
                                 }
 
@@ -200,7 +199,7 @@ namespace BelmeBex
                                 string errorsXml = "<errors/>";
                                 if (errors.Count > 0)
                                 {
-                                    IEnumerable<string> errorsWrapped = errors.Select(error => "<error>" + error + "</error>");
+                                    IEnumerable<string> errorsWrapped = errors.Select(error => "<error>" + SecurityElement.Escape(error) + "</error>");
                                     errorsXml = "<errors>" + string.Join("", errorsWrapped) + "</errors>";
                                 }
 

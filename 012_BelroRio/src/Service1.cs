@@ -137,7 +137,7 @@ namespace BelroRio
 
             if (new SettingsService().AdSettingEnabled())
             {
-                new ServiceBus(licenceKey).Listen();
+                sh = new ServiceBus(licenceKey).Listen();
                 Console.WriteLine("Started AD communications link");
             }
         }
@@ -152,7 +152,7 @@ namespace BelroRio
         {
             String state = sh != null ? sh.State.ToString() : "Unknown";
             Console.WriteLine("Stopping service host, state:" + state);
-            sh.Close();
+            sh?.Close();
             StartServiceHost();
             Console.WriteLine("Restarted service host, state:" + state);
         }
